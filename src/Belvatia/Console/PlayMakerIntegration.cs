@@ -1,0 +1,7 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Belvatia.Console
+{
+}

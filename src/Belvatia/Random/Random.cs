@@ -1,0 +1,8 @@
+using UnityEngine;
+namespace Belvatia.Random
+{
+    public class Random : MonoBehaviour
+    {
+        
+    }
+}
