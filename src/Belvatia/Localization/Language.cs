@@ -1,0 +1,10 @@
+namespace Belvatia.Localization
+{
+    public enum Language
+    {
+        English,
+        Japanese,
+        Korean,
+        SChinese
+    }
+}

@@ -1,0 +1,8 @@
+public enum GameMode
+{
+    Undefined,
+    Easy,
+    Normal,
+    Hard,
+    Custom
+}

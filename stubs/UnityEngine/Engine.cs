@@ -1,0 +1,474 @@
+// Stands in for the Unity player loop: the object registry, lifecycle messages, coroutines, frames, destruction and scene loading; the host and tests drive it.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+
+namespace UnityEngine
+{
+    public static partial class Engine
+    {
+        public const float FrameTime = 1f / 60f;
+
+        static readonly List<GameObject> objects = new List<GameObject>();
+        static readonly Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
+        static readonly List<(Object target, float time)> destroyQueue = new List<(Object, float)>();
+        static readonly List<Coroutine> coroutines = new List<Coroutine>();
+        static readonly List<Func<bool>> updaters = new List<Func<bool>>();
+        static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
+        static readonly FrameSynchronizationContext context = new FrameSynchronizationContext();
+        static int buildDepth;
+        static float fixedTime;
+        internal static string pendingScene;
+        internal static string activeScene = "";
+
+        /// <summary>Set by Application.Quit: the host stops running frames.</summary>
+        public static bool QuitRequested { get; internal set; }
+
+        public static void Reset()
+        {
+            SynchronizationContext.SetSynchronizationContext(context);
+            foreach (var go in objects.ToList()) DestroyNow(go);
+            objects.Clear();
+            sceneBuilders.Clear();
+            destroyQueue.Clear();
+            coroutines.Clear();
+            updaters.Clear();
+            context.Clear();
+            buildDepth = 0;
+            fixedTime = 0f;
+            pendingScene = null;
+            activeScene = "";
+            QuitRequested = false;
+            Time.Reset();
+        }
+
+        public static void RegisterScene(string name, Action build) => sceneBuilders[name] = build;
+
+        /// <summary>Runs a builder as a scene would load: no Awake or OnEnable until every object and field is in place.</summary>
+        public static void Build(Action build)
+        {
+            buildDepth++;
+            try
+            {
+                build();
+            }
+            finally
+            {
+                buildDepth--;
+            }
+            if (buildDepth == 0)
+            {
+                foreach (var go in objects.ToList()) Refresh(go);
+            }
+        }
+
+        /// <summary>Marks a host-built GameObject as a prefab: kept inactive, and its clones start active.</summary>
+        public static GameObject Prefab(GameObject go)
+        {
+            go.isPrefab = true;
+            go.SetActive(false);
+            return go;
+        }
+
+        public static void RunSeconds(float seconds)
+        {
+            int frames = Mathf.RoundToInt(seconds / FrameTime);
+            for (int i = 0; i < frames && !QuitRequested; i++) Frame();
+        }
+
+        public static void Frame()
+        {
+            SynchronizationContext.SetSynchronizationContext(context);
+            Time.Advance(FrameTime);
+
+            for (int pass = 0; pass < 10; pass++)
+            {
+                var pending = LiveBehaviours().Where(b => !b.started).ToList();
+                if (pending.Count == 0) break;
+                foreach (var behaviour in pending)
+                {
+                    if (behaviour.started || !behaviour.isLive) continue;
+                    behaviour.started = true;
+                    object result = Send(behaviour, "Start");
+                    if (result is IEnumerator routine) StartCoroutine(behaviour, routine);
+                }
+            }
+
+            fixedTime += Time.deltaTime;
+            while (fixedTime >= Time.fixedDeltaTime)
+            {
+                fixedTime -= Time.fixedDeltaTime;
+                SendAll("FixedUpdate");
+            }
+            SendAll("Update");
+
+            context.Run();
+            foreach (var updater in updaters.ToList())
+            {
+                bool keep;
+                try
+                {
+                    keep = updater();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                    keep = false;
+                }
+                if (!keep) updaters.Remove(updater);
+            }
+
+            StepCoroutines(false);
+            SendAll("LateUpdate");
+            StepCoroutines(true);
+
+            foreach (var entry in destroyQueue.Where(d => d.time <= Time.time).ToList())
+            {
+                destroyQueue.Remove(entry);
+                DestroyNow(entry.target);
+            }
+
+            if (pendingScene != null)
+            {
+                string name = pendingScene;
+                pendingScene = null;
+                LoadSceneNow(name);
+            }
+        }
+
+        static void LoadSceneNow(string name)
+        {
+            if (!sceneBuilders.TryGetValue(name, out var build))
+            {
+                Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings.");
+                return;
+            }
+            foreach (var go in objects.Where(g => g.transform.parent == null && !g.dontDestroyOnLoad).ToList()) DestroyNow(go);
+            activeScene = name;
+            Build(build);
+        }
+
+        /// <summary>Called every frame after Update until it returns false (UniTask and DOTween run on it).</summary>
+        internal static void AddUpdater(Func<bool> updater) => updaters.Add(updater);
+
+        internal static void Register(GameObject go) => objects.Add(go);
+
+        internal static IEnumerable<T> FindObjects<T>() where T : Object =>
+            objects.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToList();
+
+        static IEnumerable<MonoBehaviour> LiveBehaviours() =>
+            objects.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>())
+                .Where(b => b.isLive).ToList();
+
+        static void SendAll(string message)
+        {
+            foreach (var behaviour in LiveBehaviours())
+            {
+                if (behaviour.started && behaviour.isLive) Send(behaviour, message);
+            }
+        }
+
+        /// <summary>Sends the lifecycle messages that a change of active state, enabled state or parent calls for.</summary>
+        internal static void Refresh(GameObject root)
+        {
+            if (buildDepth > 0 || root.destroyed) return;
+            foreach (var go in GameObject.Descendants(root.transform).ToList())
+            {
+                foreach (var component in go.components.ToList())
+                {
+                    if (component.destroyed) continue;
+                    bool active = go.activeInHierarchy;
+                    if (active && !component.awoken)
+                    {
+                        component.awoken = true;
+                        Send(component, "Awake");
+                    }
+                    if (component is Behaviour behaviour && behaviour.awoken)
+                    {
+                        bool live = go.activeInHierarchy && behaviour.enabled && !behaviour.destroyed;
+                        if (live && !behaviour.enableSent)
+                        {
+                            behaviour.enableSent = true;
+                            Send(behaviour, "OnEnable");
+                        }
+                        else if (!live && behaviour.enableSent)
+                        {
+                            behaviour.enableSent = false;
+                            Send(behaviour, "OnDisable");
+                        }
+                    }
+                    if (!go.activeInHierarchy && component is MonoBehaviour mono) StopCoroutines(c => c.owner == mono);
+                }
+            }
+        }
+
+        internal static object Send(Component component, string message, params object[] args)
+        {
+            var type = component.GetType();
+            if (!messageCache.TryGetValue((type, message), out var method))
+            {
+                for (var t = type; method == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                {
+                    method = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .FirstOrDefault(m => m.Name == message && m.GetParameters().Length == args.Length);
+                }
+                messageCache[(type, message)] = method;
+            }
+            if (method == null) return null;
+            try
+            {
+                return method.Invoke(component, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException);
+                return null;
+            }
+        }
+
+        internal static void QueueDestroy(Object target, float delay) => destroyQueue.Add((target, Time.time + delay));
+
+        internal static void DestroyNow(Object target)
+        {
+            if (target.destroyed) return;
+            if (target is GameObject go)
+            {
+                var tree = GameObject.Descendants(go.transform).ToList();
+                go.active = false;
+                foreach (var g in tree)
+                {
+                    foreach (var component in g.components.ToList())
+                    {
+                        if (component is Behaviour b && b.enableSent)
+                        {
+                            b.enableSent = false;
+                            Send(b, "OnDisable");
+                        }
+                    }
+                }
+                foreach (var g in tree)
+                {
+                    foreach (var component in g.components.ToList()) DestroyComponent(component);
+                    g.destroyed = true;
+                    objects.Remove(g);
+                }
+                go.transform.parent?.children.Remove(go.transform);
+            }
+            else if (target is Component component)
+            {
+                if (component is Transform) return;
+                if (component is Behaviour b && b.enableSent)
+                {
+                    b.enableSent = false;
+                    Send(b, "OnDisable");
+                }
+                DestroyComponent(component);
+                component.gameObject.components.Remove(component);
+            }
+            else
+            {
+                target.destroyed = true;
+            }
+        }
+
+        static void DestroyComponent(Component component)
+        {
+            if (component.destroyed) return;
+            if (component.awoken) Send(component, "OnDestroy");
+            component.destroyed = true;
+            if (component is MonoBehaviour mono)
+            {
+                StopCoroutines(c => c.owner == mono);
+                mono.destroyCancellation?.Cancel();
+            }
+        }
+
+        internal static void Quit()
+        {
+            foreach (var go in objects.ToList())
+            {
+                foreach (var behaviour in go.components.OfType<MonoBehaviour>().ToList()) Send(behaviour, "OnApplicationQuit");
+            }
+            QuitRequested = true;
+        }
+
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
+        {
+            var coroutine = new Coroutine { owner = owner };
+            coroutine.stack.Push(routine);
+            coroutines.Add(coroutine);
+            Advance(coroutine);
+            return coroutine;
+        }
+
+        internal static void StopCoroutines(Func<Coroutine, bool> which)
+        {
+            foreach (var coroutine in coroutines.Where(which).ToList())
+            {
+                coroutine.done = true;
+                coroutines.Remove(coroutine);
+            }
+        }
+
+        static void StepCoroutines(bool endOfFrame)
+        {
+            foreach (var coroutine in coroutines.ToList())
+            {
+                if (coroutine.done || !coroutine.Ready(endOfFrame)) continue;
+                Advance(coroutine);
+            }
+        }
+
+        static void Advance(Coroutine coroutine)
+        {
+            while (!coroutine.done)
+            {
+                var top = coroutine.stack.Peek();
+                bool moved;
+                try
+                {
+                    moved = top.MoveNext();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                    moved = false;
+                    coroutine.stack.Clear();
+                }
+                if (!moved)
+                {
+                    if (coroutine.stack.Count > 0) coroutine.stack.Pop();
+                    if (coroutine.stack.Count == 0)
+                    {
+                        coroutine.done = true;
+                        coroutines.Remove(coroutine);
+                    }
+                    continue;
+                }
+                if (top.Current is IEnumerator nested)
+                {
+                    coroutine.stack.Push(nested);
+                    continue;
+                }
+                coroutine.Wait(top.Current);
+                return;
+            }
+        }
+
+        /// <summary>Runs the continuations that awaits post from the frame loop's thread.</summary>
+        class FrameSynchronizationContext : SynchronizationContext
+        {
+            readonly List<(SendOrPostCallback callback, object state)> posted = new List<(SendOrPostCallback, object)>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                lock (posted) posted.Add((d, state));
+            }
+
+            public override void Send(SendOrPostCallback d, object state) => d(state);
+
+            internal void Clear()
+            {
+                lock (posted) posted.Clear();
+            }
+
+            internal void Run()
+            {
+                List<(SendOrPostCallback callback, object state)> batch;
+                lock (posted)
+                {
+                    batch = posted.ToList();
+                    posted.Clear();
+                }
+                foreach (var (callback, state) in batch)
+                {
+                    try
+                    {
+                        callback(state);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
+                }
+            }
+        }
+    }
+
+    public class YieldInstruction
+    {
+    }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float seconds;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction
+    {
+    }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current => null;
+        public bool MoveNext() => keepWaiting;
+        public void Reset() { }
+    }
+
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting => !predicate();
+    }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal MonoBehaviour owner;
+        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal bool done;
+        object waitFor;
+        int waitFrame;
+        float waitUntil;
+
+        internal void Wait(object instruction)
+        {
+            waitFor = instruction;
+            waitFrame = Time.frameCount;
+            if (instruction is WaitForSeconds w) waitUntil = Time.time + w.seconds;
+        }
+
+        internal bool Ready(bool endOfFrame)
+        {
+            if (waitFor is WaitForEndOfFrame) return endOfFrame;
+            if (endOfFrame) return false;
+            switch (waitFor)
+            {
+                case WaitForSeconds _: return Time.time >= waitUntil;
+                case Coroutine other: return other.done;
+                case AsyncOperation operation: return operation.isDone;
+                default: return Time.frameCount > waitFrame;
+            }
+        }
+    }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        bool done;
+
+        public bool isDone => done;
+
+        public event Action<AsyncOperation> completed;
+
+        internal void Complete()
+        {
+            done = true;
+            completed?.Invoke(this);
+        }
+    }
+}

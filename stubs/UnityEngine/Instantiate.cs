@@ -1,0 +1,121 @@
+// Stands in for Unity's Instantiate: clones a GameObject hierarchy with its components and serialized fields, or a ScriptableObject or Material field by field.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine
+{
+    public static partial class Engine
+    {
+        internal static Object Clone(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
+        {
+            if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+            GameObject source = original as GameObject ?? (original as Component)?.gameObject;
+            if (source == null)
+            {
+                var copy = (Object)NewInstance(original.GetType());
+                CopyFields(original, copy, new Dictionary<Object, Object>());
+                copy.destroyed = false;
+                copy.name = original.name + "(Clone)";
+                return copy;
+            }
+
+            var map = new Dictionary<Object, Object>();
+            GameObject clone = null;
+            Build(() =>
+            {
+                clone = CloneTree(source, map);
+                foreach (var pair in map)
+                {
+                    if (pair.Key is Component from) CopyFields(from, pair.Value, map);
+                }
+                clone.name = source.name + "(Clone)";
+                if (source.isPrefab) clone.active = true;
+                if (parent != null) clone.transform.SetParent(parent, worldSpace);
+                if (position.HasValue) clone.transform.position = position.Value;
+                if (rotation.HasValue) clone.transform.rotation = rotation.Value;
+            });
+            return map[original];
+        }
+
+        static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
+        {
+            var clone = new GameObject(source.name, false) { active = source.active, layer = source.layer, tag = source.tag };
+            map[source] = clone;
+            foreach (var component in source.components)
+            {
+                var copy = (Component)Activator.CreateInstance(component.GetType());
+                clone.Attach(copy);
+                map[component] = copy;
+            }
+            foreach (var child in source.transform.children)
+            {
+                var childClone = CloneTree(child.gameObject, map);
+                childClone.transform.parent = clone.transform;
+            }
+            return clone;
+        }
+
+        static readonly HashSet<string> engineFields = new HashSet<string> { "destroyed", "objectName", "awoken", "enableSent", "started", "destroyCancellation", "parentTransform", "children", "<gameObject>k__BackingField" };
+
+        /// <summary>Copies serialized fields (every field of a stand-in type), pointing references into the cloned hierarchy at the clones.</summary>
+        static void CopyFields(object from, object to, Dictionary<Object, Object> map)
+        {
+            for (var type = from.GetType(); type != null && type != typeof(object); type = type.BaseType)
+            {
+                bool standIn = type.Assembly == typeof(Engine).Assembly;
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsInitOnly || engineFields.Contains(field.Name)) continue;
+                    if (!standIn && !field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) continue;
+                    if (field.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+                    field.SetValue(to, CloneValue(field.GetValue(from), map, standIn, 0));
+                }
+            }
+        }
+
+        static object CloneValue(object value, Dictionary<Object, Object> map, bool standIn, int depth)
+        {
+            switch (value)
+            {
+                case null: return null;
+                case Object obj: return map.TryGetValue(obj, out var mapped) ? mapped : obj;
+                case string _: return value;
+                case Array array:
+                    var newArray = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
+                    for (int i = 0; i < array.Length; i++) newArray.SetValue(CloneValue(array.GetValue(i), map, standIn, depth + 1), i);
+                    return newArray;
+            }
+            var type = value.GetType();
+            if (type.IsPrimitive || type.IsEnum || depth > 8) return value;
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var list = (IList)Activator.CreateInstance(type);
+                foreach (var item in (IList)value) list.Add(CloneValue(item, map, standIn, depth + 1));
+                return list;
+            }
+            if (!standIn && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type) && type.Namespace != "System.Collections.Generic")
+            {
+                var copy = NewInstance(type);
+                CopyFields(value, copy, map);
+                return copy;
+            }
+            return value;
+        }
+
+        static object NewInstance(Type type)
+        {
+            try
+            {
+                return Activator.CreateInstance(type, true);
+            }
+            catch (MissingMethodException)
+            {
+                return RuntimeHelpers.GetUninitializedObject(type);
+            }
+        }
+    }
+}
