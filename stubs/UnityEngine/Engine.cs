@@ -17,6 +17,7 @@ namespace UnityEngine
         static readonly List<(Object target, float time)> destroyQueue = new List<(Object, float)>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Func<bool>> updaters = new List<Func<bool>>();
+        static readonly List<Action> systems = new List<Action>();
         static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
         static readonly FrameSynchronizationContext context = new FrameSynchronizationContext();
         static int buildDepth;
@@ -121,6 +122,8 @@ namespace UnityEngine
                 if (!keep) updaters.Remove(updater);
             }
 
+            foreach (var system in systems.ToList()) system();
+
             StepCoroutines(false);
             SendAll("LateUpdate");
             StepCoroutines(true);
@@ -153,6 +156,12 @@ namespace UnityEngine
 
         /// <summary>Called every frame after Update until it returns false (UniTask and DOTween run on it).</summary>
         internal static void AddUpdater(Func<bool> updater) => updaters.Add(updater);
+
+        /// <summary>Called every frame after the updaters; kept across Reset (physics runs on it).</summary>
+        internal static void AddSystem(Action system)
+        {
+            if (!systems.Contains(system)) systems.Add(system);
+        }
 
         internal static void Register(GameObject go) => objects.Add(go);
 
