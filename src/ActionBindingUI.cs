@@ -5,8 +5,6 @@ using UnityEngine.InputSystem;
 using DG.Tweening;
 using TMPro;
 using Belvatia.Data.Singleton;
-using Title = Belvatia.Localization.Title;
-using Text = Belvatia.Localization.Text;
 using Belvatia.Input;
 
 public class ActionBindingUI : MonoBehaviour

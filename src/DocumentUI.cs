@@ -6,8 +6,6 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
 using UnityEngine.InputSystem;
-using Title = Belvatia.Localization.Title;
-using Text = Belvatia.Localization.Text;
 using System.Collections.Generic;
 
 /// <summary>

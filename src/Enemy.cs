@@ -1,5 +1,4 @@
 using DigitalRuby.LightningBolt;
-using Belvatia.Effects;
 using UnityEngine;
 
 public class Enemy : MonoBehaviour

@@ -68,7 +68,7 @@ public class Escapee : MonoBehaviour
         {
             var intensity = 5.3999996f;
             // The nailing sound makes nearby escapees flee.
-            DetectableSound.Generate( transform.position, intensity, 0.5f, type: DetectableSound.SoundType.NailingEscapee );
+            DetectableSound.Generate( transform.position, intensity, 0.5f, soundType: DetectableSound.SoundType.NailingEscapee );
             radio.RemoveEscapee( this );
             Destroy( gameObject );
         }

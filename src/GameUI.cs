@@ -4,8 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Belvatia.Data.Singleton;
-using Format = Belvatia.Localization.Format;
-using Text = Belvatia.Localization.Text;
 using System;
 
 /// <summary>

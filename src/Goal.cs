@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Belvatia.LayerUtil;
 using Belvatia.Localization;
 
 public class Goal : MonoBehaviour

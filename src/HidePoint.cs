@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Belvatia.Data.Singleton;
 using Belvatia.Localization;
-using Belvatia.LayerUtil;
 using UnityEngine;
 using UnityEngine.InputSystem;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using Belvatia.Data.Extension;
 using TMPro;
 using UnityEngine.InputSystem;
 using Belvatia.Data.Singleton;

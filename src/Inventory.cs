@@ -17,7 +17,7 @@ public class Inventory : MonoBehaviour
     {
         switch(ident)
         {
-            case Item.Ident.ItemNail:{
+            case Item.Ident.Nail:{
                 numNail++;
                 SingletonExisting<GameUI>.Instance.SetNumNail(numNail);
                 return true;

@@ -3,8 +3,6 @@ using TMPro;
 using Belvatia.Data.Singleton;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using Title = Belvatia.Localization.Title;
-using Text = Belvatia.Localization.Text;
 
 /// <summary>
 /// メッセージウインドウ

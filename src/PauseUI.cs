@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Belvatia.Camera;
 using Belvatia.Data.Singleton;
 using Belvatia.UI.TabPage;
 using System;

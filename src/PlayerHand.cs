@@ -4,7 +4,7 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.InputSystem;
 using Belvatia.Data.Singleton;
-using Belvatia.LayerUtil;
+using System.Linq;
 using Belvatia.Localization;
 using System;
 using Belvatia.Data.Optional;

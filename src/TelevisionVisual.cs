@@ -1,6 +1,5 @@
 using Belvatia.Data.Optional;
 using Belvatia.Data.Singleton;
-using Belvatia.Event;
 using Belvatia.Localization;
 using TMPro;
 using UnityEngine;

@@ -43,7 +43,7 @@ namespace Belvatia
             }
         }
 
-        public string FindAtlasName(string groupName, string inputName, bool withTMProTag)
+        public string FindAtlasName(string groupName, string inputName, bool withTMProTag = true)
         {
             if(inputAtlasDict.TryGetValue(groupName + "@" + inputName, out var atlasName))
             {

@@ -120,7 +120,7 @@ namespace Belvatia.Input
 			actionBindingDict[key] = binding;
 		}
 
-		public Optional<string> GetBindingDisplayNameOfAction(string actionName, string bindingName)
+		public Optional<string> GetBindingDisplayNameOfAction(string actionName, string bindingName = "")
 		{
 			if (isReady == false) {
 				Debug.LogWarning("VirtualGamepadHelper is not ready yet. (VirtualGamepadHelper.GetBindingDisplayNameOfAction)");

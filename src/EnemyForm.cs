@@ -1,0 +1,6 @@
+public enum EnemyForm
+{
+    A,
+    B,
+    C
+}

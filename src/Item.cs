@@ -1,0 +1,7 @@
+public static class Item
+{
+    public enum Ident
+    {
+        Nail
+    }
+}

@@ -1,0 +1,5 @@
+public enum RoomType
+{
+    Room,
+    Corridor
+}
