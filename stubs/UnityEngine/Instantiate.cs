@@ -106,6 +106,31 @@ namespace UnityEngine
             return value;
         }
 
+        /// <summary>Fills null serialized fields as Unity's serializer does: empty strings, lists and arrays, new events and [Serializable] objects.</summary>
+        internal static void InitSerialized(object target, int depth = 0)
+        {
+            for (var type = target.GetType(); type != null && type.Assembly != typeof(Engine).Assembly; type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsInitOnly || field.GetValue(target) != null || (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false))
+                        || field.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+                    var fieldType = field.FieldType;
+                    object value = null;
+                    if (fieldType == typeof(string)) value = "";
+                    else if (fieldType.IsArray) value = Array.CreateInstance(fieldType.GetElementType(), 0);
+                    else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(fieldType);
+                    else if (fieldType.IsClass && !fieldType.IsAbstract && !typeof(Object).IsAssignableFrom(fieldType) && !typeof(Delegate).IsAssignableFrom(fieldType)
+                        && fieldType.IsDefined(typeof(SerializableAttribute), false) && depth < 7 && !fieldType.IsGenericTypeDefinition)
+                    {
+                        value = NewInstance(fieldType);
+                        InitSerialized(value, depth + 1);
+                    }
+                    if (value != null) field.SetValue(target, value);
+                }
+            }
+        }
+
         static object NewInstance(Type type)
         {
             try

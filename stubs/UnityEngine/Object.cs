@@ -149,6 +149,7 @@ namespace UnityEngine
                 }
             }
             var component = (Component)Activator.CreateInstance(type);
+            Engine.InitSerialized(component);
             Attach(component);
             Engine.Refresh(this);
             return component;
@@ -250,6 +251,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var instance = (ScriptableObject)Activator.CreateInstance(type);
+            Engine.InitSerialized(instance);
             instance.name = "";
             return instance;
         }
