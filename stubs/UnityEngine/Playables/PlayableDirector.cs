@@ -1,0 +1,50 @@
+// Stands in for Timeline's PlayableDirector: its time runs with game time while it plays, and at its duration it stops and raises stopped.
+using System;
+
+namespace UnityEngine.Playables
+{
+    public enum PlayState
+    {
+        Paused,
+        Playing
+    }
+
+    public class PlayableDirector : Behaviour
+    {
+        [NonSerialized] bool ticking;
+        [NonSerialized] int playFrame;
+
+        [field: NonSerialized] public PlayState state { get; private set; }
+        public double time { get; set; }
+
+        /// <summary>The timeline's length; the host sets it.</summary>
+        public double duration { get; set; }
+
+        public event Action<PlayableDirector> stopped;
+
+        public void Play()
+        {
+            if (state == PlayState.Playing) return;
+            state = PlayState.Playing;
+            playFrame = Time.frameCount;
+            if (ticking) return;
+            ticking = true;
+            Engine.AddUpdater(() =>
+            {
+                if (destroyed || state != PlayState.Playing) return ticking = false;
+                if (!enabled || !gameObject.activeInHierarchy || playFrame == Time.frameCount) return true;
+                time += Time.deltaTime;
+                if (time >= duration) Stop();
+                return true;
+            });
+        }
+
+        public void Stop()
+        {
+            if (state != PlayState.Playing) return;
+            state = PlayState.Paused;
+            time = 0d;
+            stopped?.Invoke(this);
+        }
+    }
+}
