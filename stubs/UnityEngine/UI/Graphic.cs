@@ -3,18 +3,20 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
         public RectTransform rectTransform => GetComponent<RectTransform>();
     }
 
-    public class MaskableGraphic : Graphic
+    public abstract class MaskableGraphic : Graphic
     {
     }
 
     public class Image : MaskableGraphic
     {
         public Sprite sprite;
+        public bool preserveAspect;
     }
 }
