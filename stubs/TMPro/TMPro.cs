@@ -18,6 +18,7 @@ namespace TMPro
     {
         public string text { get; set; } = "";
         public TMP_FontAsset font { get; set; }
+        public Material fontMaterial { get; set; }
         public float fontSize { get; set; } = 36f;
         public TextAlignmentOptions alignment { get; set; }
         public float characterSpacing { get; set; }

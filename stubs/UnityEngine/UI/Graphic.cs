@@ -1,4 +1,4 @@
-// Stands in for Unity UI's graphics: Graphic and Image hold their color and sprite; nothing is drawn.
+// Stands in for Unity UI's graphics: Graphic and Image hold their color, material and sprite; nothing is drawn.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -7,6 +7,7 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
+        public Material material { get; set; }
         public RectTransform rectTransform => GetComponent<RectTransform>();
     }
 
