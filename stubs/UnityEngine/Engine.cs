@@ -43,6 +43,9 @@ namespace UnityEngine
             pendingScene = null;
             activeScene = "";
             QuitRequested = false;
+            AudioListener.pause = false;
+            Cursor.visible = true;
+            Cursor.lockState = CursorLockMode.None;
             Time.Reset();
         }
 
