@@ -2,7 +2,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 
 namespace GameHost
@@ -33,6 +36,18 @@ namespace GameHost
         {
             var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) return;
+            try
+            {
+                Execute(words, line);
+            }
+            catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException || e is FormatException)
+            {
+                Console.WriteLine("bad command: " + line + " (" + e.Message + ")");
+            }
+        }
+
+        static void Execute(string[] words, string line)
+        {
             switch (words[0])
             {
                 case "wait":
@@ -40,6 +55,31 @@ namespace GameHost
                     break;
                 case "show":
                     Console.WriteLine("scene: " + SceneManager.GetActiveScene().name);
+                    foreach (var text in UnityEngine.Object.FindObjectsOfType<TMP_Text>()) Console.WriteLine(text.gameObject.name + ": " + text.text);
+                    break;
+                case "click":
+                    var target = Engine.FindActive(words[1]);
+                    if (target == null || EventSystem.current == null || !EventSystem.current.Click(target)) Console.WriteLine("cannot click " + words[1]);
+                    Engine.Frame();
+                    break;
+                case "press":
+                    InputSystem.Press(words[1]);
+                    Engine.Frame();
+                    InputSystem.Release(words[1]);
+                    break;
+                case "hold":
+                    InputSystem.Press(words[1]);
+                    Engine.RunSeconds(Number(words[2]));
+                    InputSystem.Release(words[1]);
+                    break;
+                case "move":
+                    InputSystem.SetValue("<Gamepad>/leftStick", new Vector2(Number(words[1]), Number(words[2])));
+                    Engine.RunSeconds(Number(words[3]));
+                    InputSystem.SetValue("<Gamepad>/leftStick", Vector2.zero);
+                    break;
+                case "look":
+                    InputSystem.SetValue("<Mouse>/delta", new Vector2(Number(words[1]), Number(words[2])));
+                    Engine.Frame();
                     break;
                 case "quit":
                     Application.Quit();

@@ -18,6 +18,7 @@ namespace UnityEngine
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Func<bool>> updaters = new List<Func<bool>>();
         static readonly List<Action> systems = new List<Action>();
+        static readonly List<Action> resetters = new List<Action>();
         static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
         static readonly FrameSynchronizationContext context = new FrameSynchronizationContext();
         static int buildDepth;
@@ -47,6 +48,7 @@ namespace UnityEngine
             Cursor.visible = true;
             Cursor.lockState = CursorLockMode.None;
             Time.Reset();
+            foreach (var reset in resetters) reset();
         }
 
         public static void RegisterScene(string name, Action build) => sceneBuilders[name] = build;
@@ -160,6 +162,12 @@ namespace UnityEngine
         /// <summary>Called every frame after Update until it returns false (UniTask and DOTween run on it).</summary>
         internal static void AddUpdater(Func<bool> updater) => updaters.Add(updater);
 
+        /// <summary>Called at the end of every Reset (the input devices forget their state).</summary>
+        internal static void AddResetter(Action reset)
+        {
+            if (!resetters.Contains(reset)) resetters.Add(reset);
+        }
+
         /// <summary>Called every frame after the updaters; kept across Reset (physics runs on it).</summary>
         internal static void AddSystem(Action system)
         {
@@ -167,6 +175,9 @@ namespace UnityEngine
         }
 
         internal static void Register(GameObject go) => objects.Add(go);
+
+        /// <summary>The host's lookup of an active object by name.</summary>
+        public static GameObject FindActive(string name) => objects.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.name == name);
 
         internal static IEnumerable<T> FindObjects<T>() where T : Object =>
             objects.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToList();

@@ -42,7 +42,6 @@ namespace UnityEngine.InputSystem
         /// <summary>A control already held when the action is enabled raises nothing until it changes.</summary>
         public void Enable()
         {
-            InputSystem.Sync();
             if (enabled) return;
             enabled = true;
             inProgress = false;

@@ -13,7 +13,11 @@ namespace UnityEngine.InputSystem
         static readonly InputDevice[] deviceList = { Keyboard.current, Mouse.current, Gamepad.current };
         internal static readonly List<InputAction> enabledActions = new List<InputAction>();
         internal static readonly List<InputActionRebindingExtensions.RebindingOperation> rebindings = new List<InputActionRebindingExtensions.RebindingOperation>();
-        static int lastFrame;
+
+        static InputSystem()
+        {
+            Engine.AddResetter(Forget);
+        }
 
         public static ReadOnlyArray<InputDevice> devices => new ReadOnlyArray<InputDevice>(deviceList);
 
@@ -27,7 +31,6 @@ namespace UnityEngine.InputSystem
         /// <summary>Host: sets a stick, d-pad or pointer delta; a delta reads for the next frame only.</summary>
         public static void SetValue(string path, Vector2 value)
         {
-            Sync();
             if (!(FindControl(path) is Vector2Control control)) throw new ArgumentException("No Vector2 control at " + path);
             if (control is DeltaControl delta)
             {
@@ -40,7 +43,6 @@ namespace UnityEngine.InputSystem
 
         static void SetAxis(string path, float value)
         {
-            Sync();
             if (!(FindControl(path) is AxisControl control)) throw new ArgumentException("No button at " + path);
             control.Set(value);
             Changed(control);
@@ -58,23 +60,18 @@ namespace UnityEngine.InputSystem
 
         static void EndDeltas()
         {
-            Sync();
             var delta = Mouse.current.delta;
             if (delta.value == Vector2.zero || Time.frameCount < delta.lastFrame) return;
             delta.Set(Vector2.zero);
             Changed(delta);
         }
 
-        /// <summary>Engine.Reset starts a new world (frameCount drops): actions, rebindings and held controls are forgotten.</summary>
-        internal static void Sync()
+        /// <summary>Engine.Reset starts a new world: actions, rebindings and held controls are forgotten.</summary>
+        static void Forget()
         {
-            if (Time.frameCount < lastFrame)
-            {
-                foreach (var action in enabledActions.ToList()) action.Forget();
-                rebindings.Clear();
-                foreach (var control in deviceList.SelectMany(d => d.Tree())) control.Clear();
-            }
-            lastFrame = Time.frameCount;
+            foreach (var action in enabledActions.ToList()) action.Forget();
+            rebindings.Clear();
+            foreach (var control in deviceList.SelectMany(d => d.Tree())) control.Clear();
         }
 
         /// <summary>Every control that a path names: "&lt;Layout&gt;", a name, an alias or "*" at each level.</summary>
