@@ -177,7 +177,7 @@ namespace UnityEngine
             return (nearest - center).sqrMagnitude <= radius * radius;
         }
 
-        /// <summary>Each frame that time runs: finds the overlapping pairs with a trigger (sweep along x), then sends OnTriggerExit for ended pairs and OnTriggerEnter for new ones.</summary>
+        /// <summary>Each frame that time runs: finds the overlapping pairs with a trigger (sweep along x), then sends OnTriggerExit for pairs that moved apart and OnTriggerEnter for new ones.</summary>
         internal static void Step()
         {
             if (Time.deltaTime <= 0f) return;
@@ -194,9 +194,12 @@ namespace UnityEngine
                     now.Add(a.id < b.id ? (a, b) : (b, a));
                 }
             }
+            var stillLive = live.Select(e => e.collider).ToHashSet();
             foreach (var pair in touching.Where(p => !now.Contains(p)).ToList())
             {
                 touching.Remove(pair);
+                // As in Unity, a collider destroyed, disabled or deactivated inside a trigger sends no exit.
+                if (!stillLive.Contains(pair.a) || !stillLive.Contains(pair.b)) continue;
                 Notify(pair.a, pair.b, "OnTriggerExit");
                 Notify(pair.b, pair.a, "OnTriggerExit");
             }
