@@ -176,8 +176,17 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) => objects.Add(go);
 
-        /// <summary>The host's lookup of an active object by name.</summary>
-        public static GameObject FindActive(string name) => objects.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.name == name);
+        /// <summary>The host's lookup of an active object by name, or by a path "name/child/child".</summary>
+        public static GameObject FindActive(string path)
+        {
+            var parts = path.Split('/', 2);
+            foreach (var go in objects.Where(g => !g.destroyed && g.activeInHierarchy && g.name == parts[0]).ToList())
+            {
+                var found = parts.Length == 1 ? go.transform : go.transform.Find(parts[1]);
+                if (found != null && found.gameObject.activeInHierarchy) return found.gameObject;
+            }
+            return null;
+        }
 
         internal static IEnumerable<T> FindObjects<T>() where T : Object =>
             objects.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToList();

@@ -97,7 +97,7 @@ namespace UnityEngine
                 foreach (var item in (IList)value) list.Add(CloneValue(item, map, standIn, depth + 1));
                 return list;
             }
-            if (!standIn && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type) && type.Namespace != "System.Collections.Generic")
+            if (!standIn && (type.IsDefined(typeof(SerializableAttribute), false) || value is Events.UnityEventBase) && !typeof(Delegate).IsAssignableFrom(type) && type.Namespace != "System.Collections.Generic")
             {
                 var copy = NewInstance(type);
                 CopyFields(value, copy, map);

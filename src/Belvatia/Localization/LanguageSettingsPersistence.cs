@@ -42,6 +42,7 @@ namespace Belvatia.Localization
             await UniTask.WaitUntil(() => LocalizationState.Instance.IsReady, cancellationToken: token);
             await UniTask.WaitUntil(() => IO.IsReady(), cancellationToken: token);
 
+            lastLanguage = LocalizationState.Instance.language;
             print($"SaveLanguageSetting identifier {saveIdentifier}");
 
             var exist = IO.Exists(saveIdentifier);

@@ -1,4 +1,4 @@
-// Stands in for Timeline's PlayableDirector: its time runs with game time while it plays, and at its duration it stops and raises stopped.
+// Stands in for Timeline's PlayableDirector: its time runs with game time while it plays, and at its duration it stops (time left at the end) and raises stopped, as Stop() does (time back to 0).
 using System;
 
 namespace UnityEngine.Playables
@@ -26,6 +26,7 @@ namespace UnityEngine.Playables
         {
             if (state == PlayState.Playing) return;
             state = PlayState.Playing;
+            if (time >= duration) time = 0d;
             playFrame = Time.frameCount;
             if (ticking) return;
             ticking = true;
@@ -34,7 +35,11 @@ namespace UnityEngine.Playables
                 if (destroyed || state != PlayState.Playing) return ticking = false;
                 if (!enabled || !gameObject.activeInHierarchy || playFrame == Time.frameCount) return true;
                 time += Time.deltaTime;
-                if (time >= duration) Stop();
+                if (time >= duration)
+                {
+                    time = duration;
+                    Finish();
+                }
                 return true;
             });
         }
@@ -42,8 +47,13 @@ namespace UnityEngine.Playables
         public void Stop()
         {
             if (state != PlayState.Playing) return;
-            state = PlayState.Paused;
             time = 0d;
+            Finish();
+        }
+
+        void Finish()
+        {
+            state = PlayState.Paused;
             stopped?.Invoke(this);
         }
     }

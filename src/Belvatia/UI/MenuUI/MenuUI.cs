@@ -1,16 +1,18 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.InputSystem;
 
 namespace Belvatia.UI.MenuUI
 {
     /// <summary>
     /// A stack of pages: Open shows a page over the current one, Back returns to the page before.
-    /// Buttons call Open and the cancel input calls Back, both wired in the scene.
+    /// Buttons call Open, wired in the scene, and the cancel action calls Back.
     /// </summary>
     public class MenuUI : MonoBehaviour
     {
         [SerializeField] MenuUIPage firstPage;
+        [SerializeField] InputActionReference cancelAction;
 
         readonly Stack<MenuUIPage> pages = new Stack<MenuUIPage>();
 
@@ -23,6 +25,22 @@ namespace Belvatia.UI.MenuUI
             // Opened in Start so that listeners added in Awake see the first page.
             Open(firstPage);
         }
+
+        void OnEnable()
+        {
+            if (cancelAction == null)
+                return;
+            cancelAction.action.performed += OnCancel;
+            cancelAction.action.Enable();
+        }
+
+        void OnDisable()
+        {
+            if (cancelAction != null)
+                cancelAction.action.performed -= OnCancel;
+        }
+
+        void OnCancel(InputAction.CallbackContext context) => Back();
 
         public void Open(MenuUIPage page)
         {
