@@ -85,7 +85,7 @@ namespace Game.Tests
             Assert.Equal(GameMode.Custom, holder.gameMode);
             Assert.Equal(3, holder.gameSettings.numEnemies);
             Assert.Equal(4, holder.gameSettings.numEscapee);
-            Assert.Contains("GameScene", game.Output);
+            Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
         }
 
         [Fact]
@@ -103,14 +103,15 @@ namespace Game.Tests
             {
                 game.Run("click buttonStart", "click buttonEasy", "wait 1", "press <Gamepad>/start");
                 Assert.True(Find<Image>("Canvas/BlackImage").enabled);
-                Assert.Contains("'GameScene'", game.Output);
+                game.Run("wait 0.1");
+                Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
             }
             using (var game = Title())
             {
                 game.Run("click buttonStart", "click buttonEasy", "wait 29");
-                Assert.DoesNotContain("'GameScene'", game.Output);
+                Assert.Equal("OpeningScene", SceneManager.GetActiveScene().name);
                 game.Run("wait 2");
-                Assert.Contains("'GameScene'", game.Output);
+                Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
             }
         }
     }
