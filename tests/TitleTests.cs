@@ -101,9 +101,11 @@ namespace Game.Tests
         {
             using (var game = Title())
             {
-                game.Run("click buttonStart", "click buttonEasy", "wait 1", "press <Gamepad>/start");
-                Assert.True(Find<Image>("Canvas/BlackImage").enabled);
-                game.Run("wait 0.1");
+                game.Run("click buttonStart", "click buttonEasy", "wait 1");
+                var black = Find<Image>("Canvas/BlackImage");
+                Assert.False(black.enabled);
+                game.Run("press <Gamepad>/start");
+                Assert.True(black.enabled);
                 Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
             }
             using (var game = Title())
