@@ -89,7 +89,7 @@ public class MainGameSystem : MonoBehaviour
 
     private List<HidableEscapeeHolder> hidableEscapeeHolders = new List<HidableEscapeeHolder>();
 
-    private List<Enemy> enemies;
+    private List<Enemy> enemies = new List<Enemy>();
 
     private List<RoomSetup> rooms;
 
@@ -171,7 +171,7 @@ public class MainGameSystem : MonoBehaviour
         Time.timeScale = 0.0f;
         OnGeneralUIShowHide(true, null);
         SingletonExisting<PauseUI>.Instance.gameObject.SetActive(false);
-        player.gameObject.SetActive(false);
+        FindObjectOfType<Player>().gameObject.SetActive(false);
         // The failure text is localized, so opening waits until localization is ready; WaitUntil
         // still runs at time scale zero.
         yield return new WaitUntil(() => Singleton<LocalizationState>.Instance.IsReady);
