@@ -52,5 +52,7 @@ namespace GameHost
         internal Outlet outletPrefab;
         internal NailedFigureManager nailedFigureManager;
         internal SightStealingSystem sightStealingSystem;
+        /// <summary>The escaped figure that each HidableEscapeeHolder instantiates (its escapeePrefab field).</summary>
+        internal Escapee escapeePrefab;
     }
 }
