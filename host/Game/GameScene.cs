@@ -1,5 +1,7 @@
 // The GameScene as the editor would hold it: MainGameSystem and the scene's managers; the tiles, the player, the actors and the UIs come from their own builders.
 using System.Collections.Generic;
+using System.Linq;
+using Belvatia.Localization;
 using Belvatia.UI;
 using DunGen;
 using UnityEngine;
@@ -16,9 +18,16 @@ namespace GameHost
             AddGeneralInputDetector();
             var tiles = GameTiles.Build();
             var actors = GameActors.Build();
-            GamePlayer.Build();
+            if (tiles.flow != null)
+            {
+                foreach (var holder in tiles.Prefabs().SelectMany(p => p.GetComponentsInChildren<HidableEscapeeHolder>(true))) Set(holder, "escapeePrefab", actors.escapeePrefab);
+            }
+            Set(actors.sightStealingSystem, "player", GamePlayer.Build());
             GameUIs.Build();
 
+            var failed = Add<LocalizedString>("TextFailed");
+            failed.group = "game";
+            failed.key = "failed";
             var system = Add<MainGameSystem>("MainGameSystem");
             system.dungeonAnchorToPrefabs = tiles.anchorPrefabs;
             Set(system, "dungeonFlow", tiles.flow);
@@ -32,6 +41,7 @@ namespace GameHost
             Set(system, "enemyPrefab", actors.enemyPrefab);
             Set(system, "pibNailPrefab", actors.nailPrefab);
             Set(system, "outletPrefab", actors.outletPrefab);
+            system.stringFailed = failed;
         }
     }
 
@@ -42,6 +52,10 @@ namespace GameHost
         internal DungeonArchetype archetype;
         internal TileSet stepsTileSet;
         internal List<MainGameSystem.DungeonAnchorToPrefab> anchorPrefabs = new List<MainGameSystem.DungeonAnchorToPrefab>();
+
+        /// <summary>Every tile prefab of the flow's tile sets.</summary>
+        internal IEnumerable<GameObject> Prefabs() =>
+            new[] { flow.StartTileSet, flow.GoalTileSet, stepsTileSet }.Concat(archetype.TileSets).SelectMany(set => set.Tiles).Distinct();
     }
 
     /// <summary>What the actors' builder hands to MainGameSystem: the prefabs it places and the scene objects it holds.</summary>
