@@ -1,6 +1,5 @@
 // The GameScene as the editor would hold it: MainGameSystem and the scene's managers; the tiles, the player, the actors and the UIs come from their own builders.
 using System.Collections.Generic;
-using System.Linq;
 using Belvatia.Localization;
 using Belvatia.UI;
 using DunGen;
@@ -18,10 +17,7 @@ namespace GameHost
             AddGeneralInputDetector();
             var tiles = GameTiles.Build();
             var actors = GameActors.Build();
-            if (tiles.flow != null)
-            {
-                foreach (var holder in tiles.Prefabs().SelectMany(p => p.GetComponentsInChildren<HidableEscapeeHolder>(true))) Set(holder, "escapeePrefab", actors.escapeePrefab);
-            }
+            GameTiles.SetEscapeePrefab(tiles, actors.escapeePrefab);
             Set(actors.sightStealingSystem, "player", GamePlayer.Build());
             GameUIs.Build();
 
@@ -52,10 +48,6 @@ namespace GameHost
         internal DungeonArchetype archetype;
         internal TileSet stepsTileSet;
         internal List<MainGameSystem.DungeonAnchorToPrefab> anchorPrefabs = new List<MainGameSystem.DungeonAnchorToPrefab>();
-
-        /// <summary>Every tile prefab of the flow's tile sets.</summary>
-        internal IEnumerable<GameObject> Prefabs() =>
-            new[] { flow.StartTileSet, flow.GoalTileSet, stepsTileSet }.Concat(archetype.TileSets).SelectMany(set => set.Tiles).Distinct();
     }
 
     /// <summary>What the actors' builder hands to MainGameSystem: the prefabs it places and the scene objects it holds.</summary>

@@ -19,9 +19,18 @@ namespace UnityEngine
         static readonly List<Func<bool>> updaters = new List<Func<bool>>();
         static readonly List<Action> systems = new List<Action>();
         static readonly List<Action> resetters = new List<Action>();
-        static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
+        static readonly Dictionary<string, Dictionary<Type, MethodInfo>> messageCache = new Dictionary<string, Dictionary<Type, MethodInfo>>();
         static readonly FrameSynchronizationContext context = new FrameSynchronizationContext();
         static int buildDepth;
+        static int liveVersion = -1;
+        static List<MonoBehaviour> live;
+        static int sendVersion = -1;
+        static readonly Dictionary<string, List<MonoBehaviour>> sendLists = new Dictionary<string, List<MonoBehaviour>>();
+
+        /// <summary>Raised by every change of what is active, enabled, parented, added or destroyed; caches of live objects compare it.</summary>
+        internal static int version;
+        static readonly List<GameObject> deferred = new List<GameObject>();
+        static readonly List<MonoBehaviour> toStart = new List<MonoBehaviour>();
         static float fixedTime;
         internal static string pendingScene;
         internal static string activeScene = "";
@@ -40,6 +49,8 @@ namespace UnityEngine
             updaters.Clear();
             context.Clear();
             buildDepth = 0;
+            deferred.Clear();
+            toStart.Clear();
             fixedTime = 0f;
             pendingScene = null;
             activeScene = "";
@@ -67,7 +78,9 @@ namespace UnityEngine
             }
             if (buildDepth == 0)
             {
-                foreach (var go in objects.ToList()) Refresh(go);
+                var changed = deferred.Distinct().ToList();
+                deferred.Clear();
+                foreach (var go in changed) Refresh(go);
             }
         }
 
@@ -90,10 +103,10 @@ namespace UnityEngine
             SynchronizationContext.SetSynchronizationContext(context);
             Time.Advance(FrameTime);
 
-            for (int pass = 0; pass < 10; pass++)
+            while (toStart.Count > 0)
             {
-                var pending = LiveBehaviours().Where(b => !b.started).ToList();
-                if (pending.Count == 0) break;
+                var pending = toStart.ToList();
+                toStart.Clear();
                 foreach (var behaviour in pending)
                 {
                     if (behaviour.started || !behaviour.isLive) continue;
@@ -103,13 +116,15 @@ namespace UnityEngine
                 }
             }
 
+            var live = LiveBehaviours();
+
             fixedTime += Time.deltaTime;
             while (fixedTime >= Time.fixedDeltaTime)
             {
                 fixedTime -= Time.fixedDeltaTime;
-                SendAll("FixedUpdate");
+                SendAll(live, "FixedUpdate");
             }
-            SendAll("Update");
+            SendAll(live, "Update");
 
             context.Run();
             foreach (var updater in updaters.ToList())
@@ -130,7 +145,7 @@ namespace UnityEngine
             foreach (var system in systems.ToList()) system();
 
             StepCoroutines(false);
-            SendAll("LateUpdate");
+            SendAll(live, "LateUpdate");
             StepCoroutines(true);
 
             foreach (var entry in destroyQueue.Where(d => d.time <= Time.time).ToList())
@@ -174,7 +189,11 @@ namespace UnityEngine
             if (!systems.Contains(system)) systems.Add(system);
         }
 
-        internal static void Register(GameObject go) => objects.Add(go);
+        internal static void Register(GameObject go)
+        {
+            objects.Add(go);
+            version++;
+        }
 
         /// <summary>The host's lookup of an active object by name, or by a path "name/child/child".</summary>
         public static GameObject FindActive(string path)
@@ -191,13 +210,46 @@ namespace UnityEngine
         internal static IEnumerable<T> FindObjects<T>() where T : Object =>
             objects.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToList();
 
-        static IEnumerable<MonoBehaviour> LiveBehaviours() =>
-            objects.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>())
-                .Where(b => b.isLive).ToList();
-
-        static void SendAll(string message)
+        /// <summary>The enabled behaviours on active objects, walked down from the roots.</summary>
+        static List<MonoBehaviour> LiveBehaviours()
         {
-            foreach (var behaviour in LiveBehaviours())
+            if (liveVersion == version) return live;
+            liveVersion = version;
+            live = new List<MonoBehaviour>();
+            var stack = new Stack<Transform>();
+            for (int i = objects.Count - 1; i >= 0; i--)
+            {
+                var root = objects[i];
+                if (root.active && !root.destroyed && root.transform.parent == null) stack.Push(root.transform);
+            }
+            while (stack.Count > 0)
+            {
+                var go = stack.Pop().gameObject;
+                foreach (var component in go.components)
+                {
+                    if (component is MonoBehaviour behaviour && behaviour.isLive) live.Add(behaviour);
+                }
+                var children = go.transform.children;
+                for (int i = children.Count - 1; i >= 0; i--)
+                {
+                    if (children[i].gameObject.active) stack.Push(children[i]);
+                }
+            }
+            return live;
+        }
+
+        static void SendAll(List<MonoBehaviour> live, string message)
+        {
+            if (sendVersion != liveVersion)
+            {
+                sendLists.Clear();
+                sendVersion = liveVersion;
+            }
+            if (!sendLists.TryGetValue(message, out var receivers))
+            {
+                sendLists[message] = receivers = live.Where(b => Method(b.GetType(), message, 0) != null).ToList();
+            }
+            foreach (var behaviour in receivers)
             {
                 if (behaviour.started && behaviour.isLive) Send(behaviour, message);
             }
@@ -206,7 +258,13 @@ namespace UnityEngine
         /// <summary>Sends the lifecycle messages that a change of active state, enabled state or parent calls for.</summary>
         internal static void Refresh(GameObject root)
         {
-            if (buildDepth > 0 || root.destroyed) return;
+            version++;
+            if (root.destroyed) return;
+            if (buildDepth > 0)
+            {
+                deferred.Add(root);
+                return;
+            }
             foreach (var go in GameObject.Descendants(root.transform).ToList())
             {
                 foreach (var component in go.components.ToList())
@@ -224,6 +282,7 @@ namespace UnityEngine
                         if (live && !behaviour.enableSent)
                         {
                             behaviour.enableSent = true;
+                            if (behaviour is MonoBehaviour starting && !starting.started) toStart.Add(starting);
                             Send(behaviour, "OnEnable");
                         }
                         else if (!live && behaviour.enableSent)
@@ -237,18 +296,24 @@ namespace UnityEngine
             }
         }
 
-        internal static object Send(Component component, string message, params object[] args)
+        static MethodInfo Method(Type type, string message, int argCount)
         {
-            var type = component.GetType();
-            if (!messageCache.TryGetValue((type, message), out var method))
+            if (!messageCache.TryGetValue(message, out var methods)) messageCache[message] = methods = new Dictionary<Type, MethodInfo>();
+            if (!methods.TryGetValue(type, out var method))
             {
                 for (var t = type; method == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                 {
                     method = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .FirstOrDefault(m => m.Name == message && m.GetParameters().Length == args.Length);
+                        .FirstOrDefault(m => m.Name == message && m.GetParameters().Length == argCount);
                 }
-                messageCache[(type, message)] = method;
+                methods[type] = method;
             }
+            return method;
+        }
+
+        internal static object Send(Component component, string message, params object[] args)
+        {
+            var method = Method(component.GetType(), message, args.Length);
             if (method == null) return null;
             try
             {
@@ -265,6 +330,7 @@ namespace UnityEngine
 
         internal static void DestroyNow(Object target)
         {
+            version++;
             if (target.destroyed) return;
             if (target is GameObject go)
             {

@@ -32,6 +32,7 @@ namespace UnityEngine
                 {
                     if (pair.Key is Component from) CopyFields(from, pair.Value, map);
                 }
+                clone.transform.InvalidateTree();
                 clone.name = source.name + "(Clone)";
                 if (source.isPrefab) clone.active = true;
                 if (parent != null) clone.transform.SetParent(parent, worldSpace);

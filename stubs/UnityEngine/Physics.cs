@@ -10,8 +10,21 @@ namespace UnityEngine
         static int nextId;
         static readonly List<Collider> all = new List<Collider>();
         internal readonly int id = ++nextId;
-        public bool enabled = true;
+        bool enabledValue = true;
         public bool isTrigger;
+        static int liveVersion = -1;
+        static List<Collider> live;
+
+        public bool enabled
+        {
+            get { return enabledValue; }
+            set
+            {
+                if (enabledValue == value) return;
+                enabledValue = value;
+                Engine.version++;
+            }
+        }
 
         static Collider()
         {
@@ -21,13 +34,17 @@ namespace UnityEngine
         public Collider()
         {
             all.Add(this);
+            Engine.version++;
         }
 
         /// <summary>The enabled colliders on active objects.</summary>
         internal static List<Collider> Live()
         {
+            if (liveVersion == Engine.version) return live;
             all.RemoveAll(c => c.destroyed);
-            return all.Where(c => c.enabled && c.gameObject != null && c.gameObject.activeInHierarchy).ToList();
+            live = all.Where(c => c.enabled && c.gameObject != null && c.gameObject.activeInHierarchy).ToList();
+            liveVersion = Engine.version;
+            return live;
         }
 
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
@@ -103,6 +120,7 @@ namespace UnityEngine
     public static class Physics
     {
         static readonly HashSet<(Collider a, Collider b)> touching = new HashSet<(Collider a, Collider b)>();
+        static Dictionary<Collider, Bounds> lastBounds = new Dictionary<Collider, Bounds>();
 
         public static bool Raycast(Ray ray, float maxDistance, int layerMask) => Raycast(ray, out _, maxDistance, layerMask);
 
@@ -177,29 +195,36 @@ namespace UnityEngine
             return (nearest - center).sqrMagnitude <= radius * radius;
         }
 
-        /// <summary>Each frame that time runs: finds the overlapping pairs with a trigger (sweep along x), then sends OnTriggerExit for pairs that moved apart and OnTriggerEnter for new ones.</summary>
+        /// <summary>Each frame that time runs: finds the overlapping pairs with a trigger (only pairs with a collider that moved, appeared or changed can change), then sends OnTriggerExit for pairs that moved apart and OnTriggerEnter for new ones.</summary>
         internal static void Step()
         {
             if (Time.deltaTime <= 0f) return;
-            var live = Collider.Live().Select(c => (collider: c, box: c.bounds)).ToArray();
-            Array.Sort(live.Select(e => e.box.min.x).ToArray(), live);
-            var now = new HashSet<(Collider a, Collider b)>();
-            for (int i = 0; i < live.Length; i++)
+            var live = Collider.Live();
+            var boxes = new Dictionary<Collider, Bounds>(live.Count);
+            var moved = new HashSet<Collider>();
+            foreach (var collider in live)
             {
-                var (a, boxA) = live[i];
-                for (int j = i + 1; j < live.Length && live[j].box.min.x <= boxA.max.x; j++)
+                var box = collider.bounds;
+                boxes[collider] = box;
+                if (!lastBounds.TryGetValue(collider, out var last) || last.center != box.center || last.size != box.size) moved.Add(collider);
+            }
+            lastBounds = boxes;
+            var now = new HashSet<(Collider a, Collider b)>(touching.Where(p => boxes.ContainsKey(p.a) && boxes.ContainsKey(p.b) && !moved.Contains(p.a) && !moved.Contains(p.b)));
+            foreach (var a in moved)
+            {
+                var boxA = boxes[a];
+                foreach (var b in live)
                 {
-                    var (b, boxB) = live[j];
-                    if (!a.isTrigger && !b.isTrigger || a.gameObject == b.gameObject || !Overlaps(a, boxA, b, boxB)) continue;
+                    if (a == b || !a.isTrigger && !b.isTrigger || a.gameObject == b.gameObject || !Overlaps(a, boxA, b, boxes[b])) continue;
                     now.Add(a.id < b.id ? (a, b) : (b, a));
                 }
             }
-            var stillLive = live.Select(e => e.collider).ToHashSet();
+            var stillLive = boxes;
             foreach (var pair in touching.Where(p => !now.Contains(p)).ToList())
             {
                 touching.Remove(pair);
                 // As in Unity, a collider destroyed, disabled or deactivated inside a trigger sends no exit.
-                if (!stillLive.Contains(pair.a) || !stillLive.Contains(pair.b)) continue;
+                if (!stillLive.ContainsKey(pair.a) || !stillLive.ContainsKey(pair.b)) continue;
                 Notify(pair.a, pair.b, "OnTriggerExit");
                 Notify(pair.b, pair.a, "OnTriggerExit");
             }

@@ -10,9 +10,65 @@ namespace UnityEngine
         Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
 
-        public Vector3 localPosition = Vector3.zero;
-        public Quaternion localRotation = Quaternion.identity;
-        public Vector3 localScale = Vector3.one;
+        Vector3 localPositionValue = Vector3.zero;
+        Quaternion localRotationValue = Quaternion.identity;
+        Vector3 localScaleValue = Vector3.one;
+        [System.NonSerialized] bool worldDirty = true;
+        [System.NonSerialized] Vector3 worldPosition;
+        [System.NonSerialized] Quaternion worldRotation;
+        [System.NonSerialized] Vector3 worldScale;
+
+        public Vector3 localPosition
+        {
+            get { return localPositionValue; }
+            set { localPositionValue = value; Invalidate(); }
+        }
+
+        public Quaternion localRotation
+        {
+            get { return localRotationValue; }
+            set { localRotationValue = value; Invalidate(); }
+        }
+
+        public Vector3 localScale
+        {
+            get { return localScaleValue; }
+            set { localScaleValue = value; Invalidate(); }
+        }
+
+        /// <summary>The world values are cached; a change marks the whole subtree for recomputing.</summary>
+        void Invalidate()
+        {
+            if (worldDirty) return;
+            worldDirty = true;
+            foreach (var child in children) child.Invalidate();
+        }
+
+        /// <summary>After Instantiate has written the local values straight into the fields.</summary>
+        internal void InvalidateTree()
+        {
+            worldDirty = true;
+            foreach (var child in children) child.InvalidateTree();
+        }
+
+        void Recompute()
+        {
+            if (!worldDirty) return;
+            if (parentTransform == null)
+            {
+                worldPosition = localPositionValue;
+                worldRotation = localRotationValue;
+                worldScale = localScaleValue;
+            }
+            else
+            {
+                parentTransform.Recompute();
+                worldPosition = parentTransform.worldPosition + parentTransform.worldRotation * Vector3.Scale(parentTransform.worldScale, localPositionValue);
+                worldRotation = parentTransform.worldRotation * localRotationValue;
+                worldScale = Vector3.Scale(parentTransform.worldScale, localScaleValue);
+            }
+            worldDirty = false;
+        }
 
         internal void CopyFrom(Transform other)
         {
@@ -27,6 +83,7 @@ namespace UnityEngine
                 oldParent.children[index] = this;
                 parentTransform = oldParent;
             }
+            Invalidate();
         }
 
         public Transform parent
@@ -52,6 +109,7 @@ namespace UnityEngine
             parentTransform?.children.Remove(this);
             parentTransform = parent;
             parent?.children.Add(this);
+            Invalidate();
             if (parent != null) gameObject.dontDestroyOnLoad = false;
             if (worldPositionStays)
             {
@@ -86,17 +144,20 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get { return parentTransform == null ? localPosition : parentTransform.TransformPoint(localPosition); }
+            get { Recompute(); return worldPosition; }
             set { localPosition = parentTransform == null ? value : parentTransform.InverseTransformPoint(value); }
         }
 
         public Quaternion rotation
         {
-            get { return parentTransform == null ? localRotation : parentTransform.rotation * localRotation; }
+            get { Recompute(); return worldRotation; }
             set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
 
-        public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
+        public Vector3 lossyScale
+        {
+            get { Recompute(); return worldScale; }
+        }
 
         public Vector3 eulerAngles
         {
