@@ -167,11 +167,14 @@ public class MainGameSystem : MonoBehaviour
     // =============================================================================
     IEnumerator OpenFailedMessage()
     {
+        // A build that failed early has not looked these up yet.
+        player = FindObjectOfType<Player>();
+        tutorialUIs = FindObjectsOfType<TutorialUI>();
         // Time is stopped so nothing in the half-built scene runs while the message is shown.
         Time.timeScale = 0.0f;
         OnGeneralUIShowHide(true, null);
         SingletonExisting<PauseUI>.Instance.gameObject.SetActive(false);
-        FindObjectOfType<Player>().gameObject.SetActive(false);
+        player.gameObject.SetActive(false);
         // The failure text is localized, so opening waits until localization is ready; WaitUntil
         // still runs at time scale zero.
         yield return new WaitUntil(() => Singleton<LocalizationState>.Instance.IsReady);
