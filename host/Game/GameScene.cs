@@ -1,5 +1,6 @@
 // The GameScene as the editor would hold it: MainGameSystem and the scene's managers; the tiles, the player, the actors and the UIs come from their own builders.
 using System.Collections.Generic;
+using Belvatia.Achievement;
 using Belvatia.Localization;
 using Belvatia.UI;
 using DunGen;
@@ -38,6 +39,13 @@ namespace GameHost
             Set(system, "pibNailPrefab", actors.nailPrefab);
             Set(system, "outletPrefab", actors.outletPrefab);
             system.stringFailed = failed;
+            foreach (var mode in new[] { "Easy", "Normal", "Hard" })
+            {
+                var achievement = ScriptableObject.CreateInstance<AchievementObject>();
+                achievement.name = "Clear" + mode;
+                Set(achievement, "achievementId", "clear_" + mode.ToLowerInvariant());
+                Set(system, "achievement" + mode, achievement);
+            }
         }
     }
 

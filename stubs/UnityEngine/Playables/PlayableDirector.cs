@@ -22,6 +22,13 @@ namespace UnityEngine.Playables
 
         public event Action<PlayableDirector> stopped;
 
+        public bool playOnAwake;
+
+        void Awake()
+        {
+            if (playOnAwake) Play();
+        }
+
         public void Play()
         {
             if (state == PlayState.Playing) return;
