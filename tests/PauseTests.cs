@@ -92,5 +92,25 @@ namespace Game.Tests
             game.Run("press <Keyboard>/escape", "click tabKeyConfigKeyMouse", "click KeyConfigKeyMousePage/buttonRevertToDefault", "press <Keyboard>/escape");
             Assert.DoesNotContain("Interact::", File.ReadAllText(game.SavePath("keybindings.txt")));
         }
+
+        [Fact]
+        public void MenuSoundsFollowTheSliderAndSkipASelectRightAfterAClick()
+        {
+            using var game = RoundTests.Custom(Small);
+            game.Run("wait 2", "press <Keyboard>/escape", "click tabPreferences");
+            var source = Object.FindObjectOfType<Belvatia.UISound.UISoundManager>().GetComponent<AudioSource>();
+            Engine.FindActive("Preferences_float_volume.game").GetComponentInChildren<Slider>().value = 0.5f;
+            Assert.Equal("SliderValueChanged", source.clip.name);
+            Assert.Equal(0.75f, source.pitch);
+
+            game.Run("click tabKeyConfigKeyMouse", "click KeyConfigKeyMousePage/buttonRevertToDefault");
+            EventSystem.current.SetSelectedGameObject(Engine.FindActive("tabMenu"));
+            EventSystem.current.SetSelectedGameObject(Engine.FindActive("KeyConfigKeyMousePage/buttonRevertToDefault"));
+            Assert.Equal("ButtonClicked", source.clip.name);
+            game.Run("wait 0.2");
+            EventSystem.current.SetSelectedGameObject(Engine.FindActive("tabMenu"));
+            EventSystem.current.SetSelectedGameObject(Engine.FindActive("KeyConfigKeyMousePage/buttonRevertToDefault"));
+            Assert.Equal("Select", source.clip.name);
+        }
     }
 }

@@ -32,6 +32,8 @@ namespace Game.Tests
             {
                 game.Run("show");
                 Assert.Contains("textLanguage: 日本語", game.Output);
+                Assert.Contains("textVersion: v1.0", game.Output);
+                Assert.False(Object.FindObjectOfType<LoadingUI>().enabled);
                 Assert.False(Object.FindObjectOfType<ScreenFader>().IsFading);
                 Assert.False(Find<Image>("ScreenFader/Canvas/Image").enabled);
                 Assert.False(Find<Button>("buttonCustom").interactable);
