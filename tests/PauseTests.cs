@@ -91,6 +91,10 @@ namespace Game.Tests
 
             game.Run("press <Keyboard>/escape", "click tabKeyConfigKeyMouse", "click KeyConfigKeyMousePage/buttonRevertToDefault", "press <Keyboard>/escape");
             Assert.DoesNotContain("Interact::", File.ReadAllText(game.SavePath("keybindings.txt")));
+
+            Assert.Contains("key_e", Engine.FindActive("TutorialInteract").GetComponent<TMPro.TMP_Text>().text);
+            game.Run("press <Gamepad>/buttonWest", "wait 1");
+            Assert.Contains("pad_south", Engine.FindActive("TutorialInteract").GetComponent<TMPro.TMP_Text>().text);
         }
 
         [Fact]
