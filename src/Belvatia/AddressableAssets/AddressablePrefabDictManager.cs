@@ -44,7 +44,7 @@ namespace Belvatia.AddressableAssets {
             if (!UnityEngine.Application.isPlaying) return default(TPrefab);  // Don't call on edit mode
             // An unknown key throws KeyNotFoundException. Check with ContainsKey first.
             TPrefab instantiatedObject = UnityEngine.Object.Instantiate(dict[key]);
-            instantiatedObjects.Add(instantiatedObject as UnityEngine.GameObject);
+            instantiatedObjects.Add((instantiatedObject as UnityEngine.Component)?.gameObject);
             return instantiatedObject;
         }
 
