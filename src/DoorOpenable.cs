@@ -127,11 +127,10 @@ public class DoorOpenable : MonoBehaviour
         });
 
         var time0 = Time.time;
-        // The loop can end before ut reaches 1, so the final angle may be just short of the
-        // target.
-        while (Time.time - time0 < openDuration)
+        var ut = 0f;
+        while (ut < 1f)
         {
-            var ut = (Time.time - time0) / openDuration;
+            ut = Mathf.Min(1f, (Time.time - time0) / openDuration);
             
             currentAngle = Mathf.Lerp(0f, finalAngle, openingCurve.Evaluate(ut));
 
@@ -174,9 +173,10 @@ public class DoorOpenable : MonoBehaviour
         var time0 = Time.time;
         // Closing uses openDuration and openingCurve, so closeDuration and closingCurve have no
         // effect here.
-        while (Time.time - time0 < openDuration)
+        var ut = 0f;
+        while (ut < 1f)
         {
-            var ut = (Time.time - time0) / openDuration;
+            ut = Mathf.Min(1f, (Time.time - time0) / openDuration);
             currentAngle = Mathf.Lerp(angle0, 0f, openingCurve.Evaluate(ut));
 
             if (curFromPositive)

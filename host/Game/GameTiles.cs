@@ -272,20 +272,22 @@ namespace GameHost
 
         // ---- doors
 
-        /// <summary>A hinged door: one leaf that swings on pivot1 (from the positive side) or pivot2 (from the negative side), its obstacle box on the leaf, an interactable on each side.</summary>
+        /// <summary>A hinged door: one leaf, hinged on its +X edge, that swings on pivot1 (from the positive side) or pivot2 (from the negative side), its obstacle box on the leaf, an interactable on each side.</summary>
         static GameObject HingedDoor()
         {
             var door = Add<DoorOpenable>("DoorHinged");
             door.gameObject.AddComponent<DoorOpenableModifier>();
-            var pivot1 = Node("Pivot1", door.transform, new Vector3(-0.6f, 0f, 0f));
+            var pivot1 = Node("Pivot1", door.transform, new Vector3(0.6f, 0f, 0f));
             var pivot2 = Node("Pivot2", pivot1, Vector3.zero);
             var model = Node("ModelRoot", pivot2, Vector3.zero);
             Set(door, "pivot1", pivot1);
             Set(door, "pivot2", pivot2);
             Set(door, "pivotModelRoot", model);
-            Set(door, "obstacleCollider", Solid("Leaf", model, new Vector3(0.6f, 1f, 0f), new Vector3(1.2f, 2f, 0.1f), obstacleLayer));
+            Set(door, "obstacleCollider", Solid("Leaf", model, new Vector3(-0.6f, 1f, 0f), new Vector3(1.2f, 2f, 0.1f), obstacleLayer));
             Set(door, "intrPos", Touch("InteractablePositive", door.transform, new Vector3(0f, 1f, 0.15f), new Vector3(1f, 1.6f, 0.1f)));
             Set(door, "intrNeg", Touch("InteractableNegative", door.transform, new Vector3(0f, 1f, -0.15f), new Vector3(1f, 1.6f, 0.1f)));
+            // The closed leaf stands between the two sides, so the hand reaches only the near side's interactable.
+            foreach (var side in door.GetComponentsInChildren<Interactable>(true)) side.requireReachable = true;
             Set(door, "stringOpen", Loc(door.transform, "open"));
             Set(door, "stringClose", Loc(door.transform, "close"));
             door.openingCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
