@@ -12,11 +12,11 @@ namespace Game.Tests
     /// <summary>The player in a built round (J11–J17): the seeded layout puts the start room's door at z = 3, corridors joined to corridors further on, a room with a sliding door and two twist drawers at z = 32 and a closet beside it.</summary>
     public class PlayerTests
     {
-        const string Seeded = "{\"boolValues\":{\"fixmap\":true},\"floatValues\":{\"nail.ratio\":1.5},\"intValues\":{\"random.seed\":12345,\"enemy.count\":2,\"escapee.count\":4}}";
+        static string Seeded(int enemies) => "{\"boolValues\":{\"fixmap\":true},\"floatValues\":{\"nail.ratio\":1.5},\"intValues\":{\"random.seed\":12345,\"enemy.count\":" + enemies + ",\"escapee.count\":4}}";
 
-        static GameRun Round()
+        static GameRun Round(int enemies = 0)
         {
-            var game = RoundTests.Custom(Seeded, english: true);
+            var game = RoundTests.Custom(Seeded(enemies), english: true);
             game.Run("wait 1");
             return game;
         }
@@ -118,8 +118,9 @@ namespace Game.Tests
         [Fact]
         public void StepsAndBreathMakeSoundsThatAnEnemyEarHears()
         {
-            using var game = Round();
+            using var game = Round(1);
             var ear = Object.FindObjectsOfType<Enemy>().First().ear;
+            ear.transform.SetParent(null);
             ear.transform.position = new Vector3(0f, 0.8f, 0.5f);
             var heard = new List<DetectableSound>();
             ear.onHear.AddListener(heard.Add);
