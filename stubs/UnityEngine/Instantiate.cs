@@ -38,6 +38,7 @@ namespace UnityEngine
                 if (parent != null) clone.transform.SetParent(parent, worldSpace);
                 if (position.HasValue) clone.transform.position = position.Value;
                 if (rotation.HasValue) clone.transform.rotation = rotation.Value;
+                Refresh(clone);
             });
             return map[original];
         }
