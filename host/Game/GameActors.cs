@@ -238,13 +238,6 @@ namespace GameHost
             return ear;
         }
 
-        static LocalizedString Localized(string name, Transform parent, string group, string key)
-        {
-            var text = Add<LocalizedString>(name, parent);
-            text.group = group;
-            text.key = key;
-            return text;
-        }
 
         static AudioSource Source(GameObject go, AudioClip clip, bool loop)
         {
@@ -254,7 +247,6 @@ namespace GameHost
             return source;
         }
 
-        static AudioClip Clip(string name, float length) => new AudioClip { name = name, length = length };
 
         /// <summary>Walls and doors block sight; the player's own layer must stay out of it.</summary>
         static LayerMask SightMask() => LayerMask.GetMask(LayerManager.kNameObstacle, LayerManager.kNameSightObstacle);

@@ -198,7 +198,6 @@ namespace GameHost
             return node;
         }
 
-        static AudioClip Clip(string name, float length) => new AudioClip { name = name, length = length };
 
         static Material Mat(string name) => new Material { name = name };
     }

@@ -29,7 +29,7 @@ namespace GameHost
             interactableLayer = LayerMask.NameToLayer(LayerManager.kNameInteractable);
             obstacleLayer = LayerMask.NameToLayer(LayerManager.kNameObstacle);
             roomLayer = LayerMask.NameToLayer("Ignore Raycast");
-            floorMaterial = Steps("Tatami");
+            floorMaterial = GamePlayer.StepMaterial("Tatami");
             wallMaterial = Mat("Wall");
             glowPrefab = Prefab<VisualEffect>("EscapeeGlow");
             props = new List<RandomGenerator.Prop> { new RandomGenerator.Prop { prefab = Engine.Prefab(new GameObject("PropBoxes")) }, new RandomGenerator.Prop { prefab = Engine.Prefab(new GameObject("PropChair")) } };
@@ -424,19 +424,7 @@ namespace GameHost
             return component;
         }
 
-        static StepMaterial Steps(string name)
-        {
-            var material = ScriptableObject.CreateInstance<StepMaterial>();
-            material.name = "StepMaterial" + name;
-            material.walkStepSounds = Clips(name + "Walk");
-            material.runStepSounds = Clips(name + "Run");
-            material.crouchStepSounds = Clips(name + "Crouch");
-            return material;
-        }
 
-        static List<AudioClip> Clips(string name) => Enumerable.Range(1, 3).Select(i => Clip(name + i, 0.4f)).ToList();
-
-        static AudioClip Clip(string name, float length) => new AudioClip { name = name, length = length };
 
         static Material Mat(string name) => new Material { name = name };
     }

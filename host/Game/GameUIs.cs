@@ -167,7 +167,7 @@ namespace GameHost
                 if (action == "Move")
                 {
                     icon.bindingNameList = new List<string> { "up", "left", "down", "right" };
-                    Localized("TutorialMoveLabel", tutorial.transform, "pause", "Move");
+                    LocalizedText("TutorialMoveLabel", tutorial.transform, "pause", "Move");
                 }
                 else
                 {
@@ -247,7 +247,7 @@ namespace GameHost
             var tab = Add<TabUI>(name, parent);
             Set(tab, "focused", Add<CanvasGroup>("Focused", tab.transform));
             Set(tab, "unfocused", Add<CanvasGroup>("Unfocused", tab.transform));
-            Localized("Label", tab.transform, "pause", key);
+            LocalizedText("Label", tab.transform, "pause", key);
             return tab;
         }
 
@@ -283,9 +283,9 @@ namespace GameHost
             Set(document, "canvasGroup", document.gameObject.AddComponent<CanvasGroup>());
             Set(document, "textContents", Add<TextMeshProUGUI>("TextContents", document.transform));
             Set(document, "arrowPrev", Add<Image>("ArrowPrev", document.transform));
-            Set(document, "textPrev", Localized("TextPrev", document.transform, "game", "document-prev"));
+            Set(document, "textPrev", LocalizedText("TextPrev", document.transform, "game", "document-prev"));
             Set(document, "arrowNext", Add<Image>("ArrowNext", document.transform));
-            Set(document, "textNext", Localized("TextNext", document.transform, "game", "document-next"));
+            Set(document, "textNext", LocalizedText("TextNext", document.transform, "game", "document-next"));
             Set(document, "blinkCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
             var dots = Add<RectTransform>("PageDots", document.transform);
             Set(document, "pageDotsRoot", dots);
@@ -334,14 +334,8 @@ namespace GameHost
             return volume;
         }
 
-        static TextMeshProUGUI Localized(string name, Transform parent, string group, string key)
-        {
-            var text = Add<LocalizedString>(name, parent);
-            text.group = group;
-            text.key = key;
-            text.gameObject.AddComponent<LocalizedTMProUGUI>();
-            return text.GetComponent<TextMeshProUGUI>();
-        }
+        static TextMeshProUGUI LocalizedText(string name, Transform parent, string group, string key) =>
+            Localized(name, parent, group, key).gameObject.AddComponent<LocalizedTMProUGUI>().GetComponent<TextMeshProUGUI>();
 
         static AudioSource Source(GameObject go, AudioMixerGroup group)
         {
@@ -350,6 +344,5 @@ namespace GameHost
             return source;
         }
 
-        static AudioClip Clip(string name, float length) => new AudioClip { name = name, length = length };
     }
 }
