@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
 namespace GameHost
@@ -62,15 +63,24 @@ namespace GameHost
                     if (target == null || EventSystem.current == null || !EventSystem.current.Click(target)) Console.WriteLine("cannot click " + words[1]);
                     Engine.Frame();
                     break;
+                case "drag":
+                    var handle = Engine.FindActive(words[1]);
+                    var slider = handle == null ? null : handle.GetComponent<Slider>();
+                    if (slider == null || !slider.enabled || !slider.interactable || handle.GetComponentsInParent<CanvasGroup>().Any(g => g.enabled && (!g.blocksRaycasts || !g.interactable))) Console.WriteLine("cannot drag " + words[1]);
+                    else slider.value = Number(words[2]);
+                    Engine.Frame();
+                    break;
                 case "press":
                     InputSystem.Press(words[1]);
                     Engine.Frame();
                     InputSystem.Release(words[1]);
                     break;
                 case "hold":
-                    InputSystem.Press(words[1]);
-                    Engine.RunSeconds(Number(words[2]));
-                    InputSystem.Release(words[1]);
+                    var held = words[1..^1];
+                    var seconds = Number(words[^1]);
+                    foreach (var path in held) InputSystem.Press(path);
+                    Engine.RunSeconds(seconds);
+                    foreach (var path in held) InputSystem.Release(path);
                     break;
                 case "move":
                     InputSystem.SetValue("<Gamepad>/leftStick", new Vector2(Number(words[1]), Number(words[2])));

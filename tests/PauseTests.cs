@@ -61,7 +61,7 @@ namespace Game.Tests
         {
             using var game = RoundTests.Custom(Small);
             game.Run("wait 2", "press <Keyboard>/escape", "click tabPreferences");
-            Engine.FindActive("Preferences_float_volume.bgm").GetComponentInChildren<Slider>().value = 0.5f;
+            game.Run("drag Preferences_float_volume.bgm/Slider 0.5");
             var expected = Object.FindObjectOfType<PreferencesReflector>().valueToDecibelCurve.Evaluate(0.5f);
             Assert.Equal(expected, BgmDecibel());
 

@@ -65,7 +65,7 @@ namespace Game.Tests
             Assert.Equal(1.3f, Player.transform.position.z, 2);
             Assert.Equal(PlayerController.MoveMode.Walking, Controller.moveMode);
 
-            WithHeld(game, "<Keyboard>/leftShift", "move 0 1 1");
+            game.Run("hold <Keyboard>/w <Keyboard>/leftShift 1");
             Assert.Equal(PlayerController.MoveMode.Running, Controller.moveMode);
             Assert.Equal(3f, Controller.speed.magnitude, 3);
             Assert.Equal(4.3f, Player.transform.position.z, 2);

@@ -81,12 +81,17 @@ namespace Game.Tests
             game.Run("click buttonStart", "click buttonCustom", "click buttonImportHard");
             Assert.Equal("3", Find<TextMeshProUGUI>("Preferences_int_enemy.count/IntInput/Value").text);
 
+            game.Run("drag Preferences_float_dungeon.length/Slider 0.8", "drag Preferences_float_nothing/Slider 0.8");
+            Assert.Equal("0.80", Find<TextMeshProUGUI>("Preferences_float_dungeon.length/Value").text);
+            Assert.Contains("cannot drag Preferences_float_nothing/Slider", game.Output);
+
             game.Run("click Preferences_int_escapee.count/IntInput/Minus", "click buttonStartCustomGame");
             Assert.Contains("\"enemy.count\": 3", File.ReadAllText(game.SavePath("preferences.txt")));
             var holder = Singleton<GameSettingsHolder>.Instance;
             Assert.Equal(GameMode.Custom, holder.gameMode);
             Assert.Equal(3, holder.gameSettings.numEnemies);
             Assert.Equal(4, holder.gameSettings.numEscapee);
+            Assert.Equal(0.8f, holder.gameSettings.dungeonLength, 3);
             Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
         }
 
