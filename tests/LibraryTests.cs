@@ -16,13 +16,17 @@ namespace Game.Tests
         [Fact]
         public void CsvKeepsQuotedSeparatorsAndNewlinesInOneCell()
         {
-            var csv = CSVHelper.Parse("a,b\n1,\"x,y\"\n\n2,\"line\nbreak\"\n", true);
+            var csv = CSVHelper.Parse("a,b\n1,\"x,y\"\n\n2,\"line\nbreak\"\n\"say \"\"hi\"\"\",z\n", true);
 
-            Assert.Equal(2, csv.NumRow);
+            Assert.Equal(3, csv.NumRow);
             Assert.True(csv.GetString(0, "b", out var cell));
             Assert.Equal("x,y", cell);
             Assert.True(csv.GetString(1, "b", out cell));
             Assert.Equal("line\nbreak", cell);
+            Assert.True(csv.GetString(2, "a", out cell));
+            Assert.Equal("say \"hi\"", cell);
+            Assert.True(csv.GetString(2, "b", out cell));
+            Assert.Equal("z", cell);
             Assert.False(csv.GetString(0, "missing", out cell));
             Assert.Equal("", cell);
         }

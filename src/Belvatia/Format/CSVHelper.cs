@@ -52,12 +52,13 @@ namespace Belvatia.Format {
                 string text = row;
                 int whileCount = 0;
                 while(text.Length > 0) {
-                    // A quoted cell ends at the next double quote, and the quote plus one
+                    // A quoted cell ends at the next lone double quote, and the quote plus one
                     // separator are skipped. For '"ab",c' the close is at 3, so the cell is "ab"
-                    // and parsing resumes at 5 with "c".
+                    // and parsing resumes at 5 with "c". A doubled quote inside is one quote.
                     if(text.First() == '"') {
                         int indexCloseQuot = text.IndexOf('"', 1);
-                        string s1 = text.Substring(1, indexCloseQuot - 1);
+                        while (indexCloseQuot > 0 && indexCloseQuot + 1 < text.Length && text[indexCloseQuot + 1] == '"') indexCloseQuot = text.IndexOf('"', indexCloseQuot + 2);
+                        string s1 = text.Substring(1, indexCloseQuot - 1).Replace("\"\"", "\"");
                         elements.Add(s1);
                         int indexNext = indexCloseQuot + 2;
                         // When the quoted cell is the last one in the row, the next index passes
@@ -88,6 +89,8 @@ namespace Belvatia.Format {
                         break;
                     }
                 }
+                // A separator at the end of the row leaves an empty last cell.
+                if (row.Last() == separator) elements.Add("");
                 contents.Add(elements);
             }
 
@@ -107,13 +110,13 @@ namespace Belvatia.Format {
 
         /// <summary>
         /// Strips one enclosing pair of quotes. For '"id"' (length 4), the first cut gives 'id"'
-        /// and Substring(0, 2) gives "id".
+        /// and Substring(0, 2) gives "id"; a quote on one end alone is stripped too.
         /// </summary>
         private static string TrimEndDQuot(string str) {
             string strRes = str;
             if (str == "") return strRes;
             if (str.First() == '"') strRes = strRes.Substring(1);
-            if (str.Last() == '"') strRes = strRes.Substring(0, str.Length -2);
+            if (strRes.EndsWith('"')) strRes = strRes.Substring(0, strRes.Length -1);
             return strRes;
         }
     }
