@@ -176,13 +176,14 @@ namespace Game.Tests
             Assert.True(fromDict.gameObject.activeInHierarchy);
 
             dict.ReleaseAll();
+            one.ReleaseAll();
             Object.Destroy(one.gameObject);
             Object.Destroy(all.gameObject);
             Engine.RunSeconds(0.05f);
             Assert.True(fromDict == null);
             Assert.True(spawned == null);
             Assert.All(made, g => Assert.True(g == null));
-            Assert.DoesNotContain("Addressables: no", game.Output);
+            Assert.DoesNotContain("Addressables: ", game.Output);
         }
 
         [Fact]

@@ -68,6 +68,10 @@ namespace Belvatia.AddressableAssets {
             foreach (var item in handles) {
                 Addressables.Release(item);
             }
+            instantiatedObjects.Clear();
+            handles.Clear();
+            dict.Clear();
+            isReady = false;
         }
     }
 }

@@ -52,6 +52,7 @@ namespace Belvatia.AddressableAssets {
             for (int i = 0; i < handles.Count; i++) {
                 Addressables.Release(handles[i]);
             }
+            handles.Clear();
         }
     }
 }

@@ -50,11 +50,12 @@ namespace Belvatia.AddressableAssets
                 return;
             }
             
-            // Once a full pass has finished, later calls return without instantiating again.
+            // Once a pass has started, later calls return without instantiating again.
             if (isDone)
             {
                 return;
             }
+            isDone = true;
 
             for (int i = 0; i < prefabReferences.Count; i++)
             {
@@ -66,8 +67,6 @@ namespace Belvatia.AddressableAssets
                 gameObjects.Add(go.Result);
                 handles.Add(go);
             }
-
-            isDone = true;
         }
     }
 }

@@ -43,9 +43,11 @@ namespace UnityEngine.AddressableAssets
 
         public static void Release<TObject>(AsyncOperationHandle<TObject> handle) => Release((AsyncOperationHandle)handle);
 
-        /// <summary>Releasing an instantiation's handle destroys the object it made.</summary>
+        /// <summary>Releasing an instantiation's handle destroys the object it made; a handle released before is invalid.</summary>
         public static void Release(AsyncOperationHandle handle)
         {
+            if (handle.operation != null && handle.operation.released) { Debug.LogError("Addressables: invalid operation handle"); return; }
+            if (handle.operation != null) handle.operation.released = true;
             if (handle.operation?.instance != null) Object.Destroy(handle.operation.instance);
         }
 
@@ -75,6 +77,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     internal class Operation
     {
         internal GameObject instance;
+        internal bool released;
     }
 
     internal sealed class Operation<T> : Operation
