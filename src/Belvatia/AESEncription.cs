@@ -29,7 +29,7 @@ namespace Belvatia
 
         public string Encrypt(string text, string key)
         {
-            var encAes = MakeServiceProvider(key);
+            using var encAes = MakeServiceProvider(key);
             var targetBinary = Encoding.Unicode.GetBytes(text);
             
             using (var encryptor = encAes.CreateEncryptor())
@@ -40,7 +40,7 @@ namespace Belvatia
 
         public string Decrypt(string data, string key)
         {
-            var encAes = MakeServiceProvider(key);
+            using var encAes = MakeServiceProvider(key);
             var dataBytes = System.Convert.FromBase64String(data);
 
             using (var decryptor = encAes.CreateDecryptor())

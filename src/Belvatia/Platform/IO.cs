@@ -48,7 +48,7 @@ namespace Belvatia.Platform
         {
             Debug.Log("PlatformFileIO.ReadText " + identifier);
             
-            var reader = new StreamReader(MakePath(identifier));
+            using var reader = new StreamReader(MakePath(identifier));
             var content = reader.ReadToEnd();
             reader.Close();
             return content;
@@ -76,7 +76,7 @@ namespace Belvatia.Platform
             {
                 Directory.CreateDirectory(dirPath);
             }
-            var writer = new StreamWriter(MakePath(identifier));
+            using var writer = new StreamWriter(MakePath(identifier));
             writer.Write(content);
             writer.Close();
         }
@@ -86,7 +86,7 @@ namespace Belvatia.Platform
             Debug.Log("PlatformFileIO.WriteBytes " + identifier);
 
             // FileMode.Create truncates an existing file.
-            BinaryWriter bw = new BinaryWriter(new FileStream(MakePath(identifier), FileMode.Create));
+            using BinaryWriter bw = new BinaryWriter(new FileStream(MakePath(identifier), FileMode.Create));
             bw.Write(data);
             bw.Close();
         }

@@ -146,7 +146,7 @@ namespace Belvatia.Random
         /// <returns>shuffled IEnumerable</returns>
         public IEnumerable<T> Shuffle<T>(IEnumerable<T> list)
         {
-            return list.OrderBy(_ => this.NextInt());
+            return list.OrderBy(_ => this.NextInt()).ToList();
         }
 }
 }
