@@ -43,6 +43,10 @@ public class DungeonTreeAnalyzer : Singleton<DungeonTreeAnalyzer>
 	public void AnalyzeDungeon(Dungeon aDungeon)
 	{
 		dungeon = aDungeon;
+		branchDict.Clear();
+		rooms.Clear();
+		mainPathRooms.Clear();
+		branchPathRooms.Clear();
 		HashSet<GameObject> mainPathGOs = new HashSet<GameObject>(dungeon.MainPathTiles.Select(tile => tile.gameObject));
 		var branchPathGOs = new HashSet<GameObject>(dungeon.BranchPathTiles.Select(tile => tile.gameObject));
 

@@ -112,6 +112,10 @@ namespace Game.Tests
             using var game = Custom(Seeded);
             game.Run("wait 1");
             var tree = Singleton<DungeonTreeAnalyzer>.Instance;
+            // A second analysis (as after a new generation) starts afresh: no room or branch twice.
+            int rooms = tree.Rooms.Count, main = tree.MainPathRooms.Count, inBranches = tree.Branches.Sum(b => b.Rooms.Count);
+            tree.AnalyzeDungeon(UnityEngine.Object.FindObjectOfType<RuntimeDungeon>().Generator.CurrentDungeon);
+            Assert.Equal((rooms, main, inBranches), (tree.Rooms.Count, tree.MainPathRooms.Count, tree.Branches.Sum(b => b.Rooms.Count)));
             var start = tree.MainPathRooms[0];
             Assert.Equal(0, start.roomInfo.mainPathDepth);
             Assert.Null(start.roomInfo.fromRoom);
