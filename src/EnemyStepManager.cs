@@ -36,6 +36,7 @@ public class EnemyStepManager : MonoBehaviour
 	private void Start()
 	{
 		SetStatus(Status.Walk);
+		prePosition = transform.position;
 	}
 
 	private void Update()
@@ -50,7 +51,6 @@ public class EnemyStepManager : MonoBehaviour
 			OnStep?.Invoke();
 		}
 
-		// prePosition starts at zero, so the first frame counts the distance from the origin.
 		prePosition = transform.position;
 	}
 }
