@@ -942,7 +942,7 @@ public class MainGameSystem : MonoBehaviour
         // ただメインパスが短い場合もあるため、そのような場合は絶対値で1以上というのも許容する
         var rooms2 = Singleton<DungeonTreeAnalyzer>.Instance.MainPathRooms
             .Where(room => Mathf.Abs(room.roomInfo.mainPathDepth - playerMainDepth) >= 2);
-        if (rooms2.Count() == 0)
+        if (!rooms2.Any(room => !room.isStartRoom && !room.isGoalRoom))
         {
             rooms2 = Singleton<DungeonTreeAnalyzer>.Instance.MainPathRooms
             .Where(room => Mathf.Abs(room.roomInfo.mainPathDepth - playerMainDepth) >= 1);
@@ -980,7 +980,6 @@ public class MainGameSystem : MonoBehaviour
             }
             else
             {
-                // Choice is called on an empty list when no main path room fits.
                 var newRoom = rs.Choice(rooms2);
                 enemy.behaviour.Reset(newRoom.GetEnemySpawnPosition());
             }

@@ -272,6 +272,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnEnemyTakesNoStepOnSpawningAndRevivesInTheMiddleOfAShortPath()
+        {
+            // Four rooms in a row, no branches, one enemy; the one TV is in the room after the start.
+            using var game = RoundTests.Custom("{\"boolValues\":{\"fixmap\":true},\"floatValues\":{\"dungeon.length\":0.0,\"branch.amount\":0.0},\"intValues\":{\"random.seed\":3,\"enemy.count\":1,\"escapee.count\":1}}");
+            game.Run("wait 0.02");
+            var enemy = Find<Enemy>();
+            Assert.True(enemy.transform.position.magnitude > 5f);
+            Assert.False(enemy.transform.Find("Steps").GetComponent<AudioSource>().isPlaying);
+
+            // Revived at the TV (depth 1): the only room two away is the goal, so the enemy goes one room away, to depth 2.
+            game.Run("wait 0.5");
+            var tv = Find<TelevisionVisual>();
+            Reach(game, tv);
+            Die(game, enemy);
+            game.Run("wait 4.2", "press <Keyboard>/leftArrow", "press <Keyboard>/enter");
+            Assert.Equal(tv.GetWarpPosition(), Find<Player>().transform.position);
+            var rooms = Singleton<DungeonTreeAnalyzer>.Instance.Rooms;
+            Assert.Equal(2, rooms.Single(r => r.IsWithinCollider(enemy.transform.position + Vector3.up * 0.1f)).roomInfo.mainPathDepth);
+        }
+
+        [Fact]
         public void WithoutNailedFiguresRevivalTakesANailAndEnemiesIgnoreSoundsForFiveSeconds()
         {
             using var game = Round(7, 1, english: true);
