@@ -43,7 +43,8 @@ public class HidableEscapeeHolder : MonoBehaviour
         if( value == true )
         {
             // Each true call makes a new effect; it is stopped until ManualUpdate sees time being
-            // added.
+            // added. The new escapee starts unwatched.
+            totalTime = 0;
             visualEffect = Instantiate(visualEffectPrefab, transform);
             visualEffect.Stop();
         }
@@ -108,11 +109,10 @@ public class HidableEscapeeHolder : MonoBehaviour
 
         if( play )
         {
-            // Play is started only after the 0.1 second fade in ends; stopping fades over 0.3
-            // seconds first.
+            // Play starts with the 0.1 second fade in; stopping fades over 0.3 seconds first.
+            audioSource.Play();
             tweenAudio = DG.Tweening.DOVirtual.Float(audioSource.volume, audioVolume0, 0.1f, 
-                (float value)=>{ audioSource.volume = value; })
-                .OnComplete( ()=>{ audioSource.Play(); });
+                (float value)=>{ audioSource.volume = value; });
             return;
         }
 

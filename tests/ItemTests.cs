@@ -246,6 +246,10 @@ namespace Game.Tests
             game.Run("wait 1.5");
             Assert.False(holder.HasEscapee);
             Assert.NotNull(Engine.FindActive("Escapee@" + holder.name));
+            // A figure hidden there again (as a revive does) is watched afresh: it stays through a short look.
+            holder.SetHasEscapee(true);
+            game.Run("wait 1");
+            Assert.True(holder.HasEscapee);
 
             light.battery.battery = 1f;
             game.Run("wait 150");
