@@ -108,10 +108,8 @@ public class DoorOpenable : MonoBehaviour
         isMoving = true;
         curFromPositive = fromPositive;
 
-        // Uses the cached field, not DungenDoor, so nothing is reported until the property has
-        // been read once.
-        if(dungenDoor)
-            dungenDoor.IsOpen = isOpen;
+        if(DungenDoor)
+            DungenDoor.IsOpen = isOpen;
 
         // Collider is off during the swing and back on at the end.
         SetColliderEnabled(false);
@@ -161,8 +159,8 @@ public class DoorOpenable : MonoBehaviour
         isOpen = false;
         isMoving = true;
 
-        if (dungenDoor)
-            dungenDoor.IsOpen = isOpen;
+        if (DungenDoor)
+            DungenDoor.IsOpen = isOpen;
 
         audioSource.PlayOneShot(clipCreak);
         SetColliderEnabled(false);
@@ -171,13 +169,11 @@ public class DoorOpenable : MonoBehaviour
         var angle0 = currentAngle;
 
         var time0 = Time.time;
-        // Closing uses openDuration and openingCurve, so closeDuration and closingCurve have no
-        // effect here.
         var ut = 0f;
         while (ut < 1f)
         {
-            ut = Mathf.Min(1f, (Time.time - time0) / openDuration);
-            currentAngle = Mathf.Lerp(angle0, 0f, openingCurve.Evaluate(ut));
+            ut = Mathf.Min(1f, (Time.time - time0) / closeDuration);
+            currentAngle = Mathf.Lerp(angle0, 0f, closingCurve.Evaluate(ut));
 
             if (curFromPositive)
             {
