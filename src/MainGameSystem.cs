@@ -668,11 +668,11 @@ public class MainGameSystem : MonoBehaviour
     {
         var rs = Belvatia.Random.RandomStreamS.Instance.rs;
 
-        // Nails already used, carried or in holders count toward the total. Loose nails on the
-        // floor do not count.
+        // Nails already used, carried, in holders or loose on the floor count toward the total.
         var numNailsToBeUsed = gameStatus.numNailed
             + player.inventory.NumNail
-            + itemHolders.Where(hld => hld.HasItem && hld.CurrentIdent == Item.Ident.Nail).Count();
+            + itemHolders.Where(hld => hld.HasItem && hld.CurrentIdent == Item.Ident.Nail).Count()
+            + FindObjectsOfType<PickableItemBase>().Where(pib => pib.ident == Item.Ident.Nail).Count();
 
         // calc nails to place
         var numToBePlaced = CalcNumNailRequired() - numNailsToBeUsed;
@@ -898,7 +898,8 @@ public class MainGameSystem : MonoBehaviour
         {
             var numNailsInInventory = player.inventory.NumNail;
             var numNailsIn = itemHolders.Where(hld => hld.HasItem && hld.CurrentIdent == Item.Ident.Nail).Count();
-            var numNails = gameStatus.numNailed + numNailsInInventory + numNailsIn;
+            var numNailsOnFloor = FindObjectsOfType<PickableItemBase>().Where(pib => pib.ident == Item.Ident.Nail).Count();
+            var numNails = gameStatus.numNailed + numNailsInInventory + numNailsIn + numNailsOnFloor;
 
             var num = CalcNumNailRequired() - numNails;
             if (num > 0)
