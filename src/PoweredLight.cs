@@ -34,11 +34,13 @@ public class PoweredLight : MonoBehaviour
                 if (capturedHolder.HasEscapee)
                 {
                     // 逃亡者がいるなら、登録予定に追加
+                    shouldRemove.Remove(capturedHolder);
                     shouldAdd.Add(capturedHolder);
                 }
                 else
                 {
                     // いないなら、削除予定に追加
+                    shouldAdd.Remove(capturedHolder);
                     shouldRemove.Add(capturedHolder);
                 }
             };
