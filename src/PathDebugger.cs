@@ -27,7 +27,8 @@ public class PathDebugger : MonoBehaviour
         {
             if (mouse.leftButton.wasPressedThisFrame)
             {
-                agentHelper.SetDestination(GetMousePointedPosition());
+                destPosition = GetMousePointedPosition();
+                agentHelper.SetDestination(destPosition);
             }
             else if (mouse.rightButton.wasPressedThisFrame)
             {
