@@ -57,6 +57,11 @@ namespace Game.Tests
 
             game.Run("click buttonStart", "click buttonEasy", "wait 0.1");
             Assert.Equal(((int)Language.English).ToString(), File.ReadAllText(game.SavePath("lang.txt")));
+
+            // Back at the title (as after giving up), switching back to the first language is saved too.
+            SceneManager.LoadScene("TitleScene");
+            game.Run("wait 3", "click buttonLanguage", "click buttonStart", "click buttonEasy", "wait 0.1");
+            Assert.Equal(((int)Language.Japanese).ToString(), File.ReadAllText(game.SavePath("lang.txt")));
         }
 
         [Fact]

@@ -102,12 +102,12 @@ namespace Belvatia.Localization
             await UniTask.WaitUntil(() => isReady, cancellationToken: token);
             
             print($"Save() {lastLanguage} ==? {LocalizationState.Instance.language}");
-            // Writes only when the language differs from the one loaded from file. lastLanguage is
-            // not updated after a write, so later calls rewrite the file as long as the language
-            // still differs.
+            // Writes only when the language differs from the one last loaded or saved; lastLanguage
+            // follows each write, so switching back to an earlier language is saved too.
             if (lastLanguage != LocalizationState.Instance.language)
             {
                 IO.WriteText(saveIdentifier, ((int)LocalizationState.Instance.language).ToString());
+                lastLanguage = LocalizationState.Instance.language;
                 print("did Save language");
             }
         }
