@@ -86,20 +86,32 @@ namespace Belvatia.UI
     {
       taskCounter++;
       UpdateEnabledByTasks(taskName);
-      // If the task throws, the counter is never decremented and the indicator stays on.
-      await task;
-      taskCounter--;
-      UpdateEnabledByTasks(taskName);
+      // The counter is decremented even if the task throws or is cancelled, so the indicator
+      // never stays on.
+      try
+      {
+        await task;
+      }
+      finally
+      {
+        taskCounter--;
+        UpdateEnabledByTasks(taskName);
+      }
     }
 
     public async UniTask<T> WithTask<T>(UniTask<T> task, string taskName = "")
     {
       taskCounter++;
       UpdateEnabledByTasks(taskName);
-      var result = await task;
-      taskCounter--;
-      UpdateEnabledByTasks(taskName);
-      return result;
+      try
+      {
+        return await task;
+      }
+      finally
+      {
+        taskCounter--;
+        UpdateEnabledByTasks(taskName);
+      }
     }
 
     void UpdateEnabledByTasks(string taskName = "")
