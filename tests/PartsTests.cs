@@ -135,6 +135,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RebindingACompositeChangesNothingAndLeavesTheActionsEnabled()
+        {
+            using var game = new GameRun();
+            InputActionsManager manager = null;
+            Engine.Build(() => manager = Manager());
+            var move = manager.GetInputActionByName("Move").Match(a => a, () => null);
+            var jump = manager.GetInputActionByName("Jump").Match(a => a, () => null);
+            move.AddBinding(new InputBinding { name = "WASD", path = "2DVector", isComposite = true });
+
+            manager.Rebind(move, move.bindings[1], null);
+            Assert.False(manager.IsWaitingRebind);
+            Assert.True(move.enabled && jump.enabled);
+            game.Run("press <Keyboard>/f", "wait 0.5");
+            Assert.Equal("2DVector", move.bindings[1].effectivePath);
+        }
+
+        [Fact]
         public void AddressableHelpersLoadInstantiateAndReleaseFromTheRegistry()
         {
             using var game = new GameRun();

@@ -160,6 +160,13 @@ namespace Belvatia.Input
             var rebind = action.PerformInteractiveRebinding().WithBindingGroup(targetBinding.groups);
 
             var control = InputSystem.FindControl(targetBinding.path);
+            // No control matches a composite or a device that is not connected: nothing is
+            // rebound, and the actions come back at once.
+            if (control == null) {
+                rebind.Dispose();
+                EnableAllActions();
+                return;
+            }
             printIfVerbose("control.layout: " + control.layout);
 
             // The expected control type is taken from the layout of the control currently bound,
