@@ -98,6 +98,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BindingsOfAPadThatIsNotConnectedShowTheirPathAndLeaveInputWorking()
+        {
+            // Turn was rebound on another kind of pad, which is not connected now.
+            using var game = RoundTests.Custom(Small, keybindings: "Turn::Gamepad:<DualShockGamepad>/touchpadButton\n");
+            game.Run("wait 2", "press <Gamepad>/buttonWest", "wait 1");
+            Assert.Contains("[touchpadButton]", Engine.FindActive("TutorialTurn").GetComponent<TMPro.TMP_Text>().text);
+
+            var helper = SingletonExisting<VirtualGamepad>.Instance.helper;
+            helper.Rebind(Actions.Turn, new UnityEngine.InputSystem.InputBinding { path = "<DualShockGamepad>/touchpadButton", groups = "Gamepad" }, null);
+            Assert.False(helper.IsWaitingBind);
+            Assert.True(Actions.Interact.enabled && Actions.Turn.enabled);
+            bool interacted = false;
+            Actions.Interact.started += _ => interacted = true;
+            game.Run("press <Keyboard>/e");
+            Assert.True(interacted);
+        }
+
+        [Fact]
         public void MenuSoundsFollowTheSliderAndSkipASelectRightAfterAClick()
         {
             using var game = RoundTests.Custom(Small);

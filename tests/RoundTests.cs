@@ -16,12 +16,13 @@ namespace Game.Tests
     public class RoundTests
     {
         /// <summary>Starts a custom game from the title with the given form values (the preferences file the form loads).</summary>
-        internal static GameRun Custom(string values, bool english = false)
+        internal static GameRun Custom(string values, bool english = false, string keybindings = null)
         {
             var game = new GameRun();
             game.WriteSave("savedata.sav", new Belvatia.AESEncription("IV_PLACEHOLDER16").Encrypt("{\"clearedModeSet\":[1],\"timeRecordDict\":{}}", "KEY_PLACEHOLDER_"));
             game.WriteSave("preferences.txt", values);
             if (english) game.WriteSave("lang.txt", "0");
+            if (keybindings != null) game.WriteSave("keybindings.txt", keybindings);
             return game.Start().Run("wait 3", "click buttonStart", "click buttonCustom", "click buttonStartCustomGame");
         }
 

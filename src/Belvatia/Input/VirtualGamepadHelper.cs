@@ -168,9 +168,11 @@ namespace Belvatia.Input
 			else {
 				var overrideControl = InputSystem.FindControl(binding.overridePath);
 				// FindControl returns null when no connected device matches the override path.
-				string atlasDisplay = InputAtlasMapper.Instance.FindAtlasName(binding.groups, overrideControl.path);
-				if (atlasDisplay != null) {
-					return atlasDisplay;
+				if (overrideControl != null) {
+					string atlasDisplay = InputAtlasMapper.Instance.FindAtlasName(binding.groups, overrideControl.path);
+					if (atlasDisplay != null) {
+						return atlasDisplay;
+					}
 				}
 				string displayPath = InputAtlasMapper.Instance.FindAtlasName(binding.groups, binding.overridePath);
 				if (displayPath != null) {
@@ -252,10 +254,12 @@ namespace Belvatia.Input
 
 			var control = InputSystem.FindControl(targetBinding.path);
 
-			// Actions stay disabled on this return, since EnableActions(true) runs only in the
-			// complete and cancel callbacks.
+			// The complete and cancel callbacks never run on this return, so the operation is
+			// released and the actions are enabled again here.
 			if (control == null) {
 				Debug.LogWarning("Missing control! Is the device is not connected?");
+				rebind.Dispose();
+				EnableActions(true);
 				return;
 			}
 			
