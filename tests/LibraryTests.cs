@@ -1,12 +1,21 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using Belvatia.Data.Optional;
 using Belvatia.Data.Singleton;
 using Belvatia.Format;
 using Belvatia.Localization;
+using Belvatia.Preferences;
 using Belvatia.Random;
+using Belvatia.UI;
+using Belvatia.UI.Input;
+using Cysharp.Threading.Tasks;
+using GameHost;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -79,6 +88,75 @@ namespace Game.Tests
             using var game = new GameRun();
             Assert.Null(SingletonExisting<LocalizationData>.Instance);
             Assert.Contains("must be placed in the scene", game.Output);
+        }
+
+        [Fact]
+        public void LoadingHidesAgainWhenItsTaskIsCancelled()
+        {
+            using var game = new GameRun();
+            game.Start().Run("wait 3");
+            var loading = UnityEngine.Object.FindObjectOfType<LoadingUI>();
+            var cancel = new CancellationTokenSource();
+            loading.WithTask(UniTask.WaitUntil(() => false, cancellationToken: cancel.Token)).Forget();
+            Assert.True(loading.enabled);
+
+            cancel.Cancel();
+            game.Run("wait 0.1");
+            Assert.False(loading.enabled);
+        }
+
+        static T Child<T>(string name, Transform parent) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent);
+            return go.AddComponent<T>();
+        }
+
+        [Fact]
+        public void FormIsReadyOnceItsRowsExistAndUnsavedRowsStartAtTheirDefaults()
+        {
+            using var game = new GameRun();
+            PreferencesUI form = null;
+            var manager = new GameObject("manager").AddComponent<PreferencesManager>();
+            manager.definition = ScriptableObject.CreateInstance<PreferencesDefinition>();
+            Newtonsoft.Json.JsonConvert.PopulateObject(File.ReadAllText(Path.Combine(Scenes.DataFolder, "Preferences/CustomGame.json")), manager.definition);
+            manager.preferences.intValues["enemy.count"] = 3;
+            Engine.Build(() =>
+            {
+                new GameObject("state").AddComponent<LocalizationState>();
+                new GameObject("data").AddComponent<LocalizationData>().groupedTextDataList = new List<LocalizationData.GroupedTextData>
+                {
+                    new LocalizationData.GroupedTextData { group = "ui", textAssetRaw = new TextAsset("key,en,ja\nfixmap,Fix the map,マップを固定\n") }
+                };
+                form = new GameObject("form").AddComponent<PreferencesUI>();
+                form.useLocalization = true;
+                Scenes.Set(form, "root", Child<RectTransform>("Rows", form.transform));
+                var boolRow = Child<PreferencesBoolUI>("BoolTemplate", form.transform);
+                boolRow.label = Child<TextMeshProUGUI>("Label", boolRow.transform);
+                boolRow.toggle = Child<Toggle>("Toggle", boolRow.transform);
+                Scenes.Set(form, "boolUITemplate", boolRow);
+                var floatRow = Child<PreferencesFloatUI>("FloatTemplate", form.transform);
+                floatRow.label = Child<TextMeshProUGUI>("Label", floatRow.transform);
+                floatRow.slider = Child<Slider>("Slider", floatRow.transform);
+                Scenes.Set(form, "floatUITemplate", floatRow);
+                var intRow = Child<PreferencesIntUI>("IntTemplate", form.transform);
+                intRow.label = Child<TextMeshProUGUI>("Label", intRow.transform);
+                intRow.intInput = Child<IntInput>("IntInput", intRow.transform);
+                foreach (var button in new[] { "buttonMinus", "buttonPlus" }) Scenes.Set(intRow.intInput, button, Child<Button>(button, intRow.intInput.transform));
+                Scenes.Set(intRow.intInput, "textValue", Child<TextMeshProUGUI>("Value", intRow.intInput.transform));
+                Scenes.Set(form, "intUITemplate", intRow);
+            });
+
+            form.SetupAsync(manager).Forget();
+            Assert.False(form.IsReady);
+            Engine.Frame();
+            Assert.True(form.IsReady);
+            Assert.Equal("マップを固定", form.BoolUIDict["fixmap"].label.text);
+            Assert.True(form.BoolUIDict["radio.has.meter"].toggle.isOn);
+            Assert.Equal(0.5f, form.FloatUIDict["dungeon.length"].slider.value);
+            Assert.Equal(2f, form.FloatUIDict["nail.ratio"].slider.value);
+            Assert.Equal(5, form.IntUIDict["escapee.count"].intInput.value);
+            Assert.Equal(3, form.IntUIDict["enemy.count"].intInput.value);
         }
 
         [Fact]

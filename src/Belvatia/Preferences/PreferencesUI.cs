@@ -91,8 +91,9 @@ namespace Belvatia.Preferences
         public string localizationTextGroup = "ui";
 
 
-        public bool IsReady => didSetup;
+        public bool IsReady => isReady;
         private bool didSetup;
+        private bool isReady;
 
 
         /// <summary>
@@ -138,8 +139,11 @@ namespace Belvatia.Preferences
                 
                 var boolValue = def.defaultValue;
                 // TryGetValue writes default(bool) to the out variable when the key is missing, so
-                // the definition default is lost for unsaved settings and false is used instead.
-                manager.preferences.boolValues.TryGetValue(def.ident, out boolValue);
+                // the definition default is put back for unsaved settings.
+                if (!manager.preferences.boolValues.TryGetValue(def.ident, out boolValue))
+                {
+                    boolValue = def.defaultValue;
+                }
                 boolUI.toggle.isOn = boolValue;
 
                 var identCaptured = def.ident;
@@ -203,9 +207,11 @@ namespace Belvatia.Preferences
                 floatUI.gameObject.name = $"Preferences_float_{def.ident}";
 
                 var floatValue = def.defaultValue;
-                // As with bools, a missing key leaves floatValue at 0 rather than the definition
-                // default.
-                manager.preferences.floatValues.TryGetValue(def.ident, out floatValue);
+                // As with bools, a missing key takes the definition default rather than 0.
+                if (!manager.preferences.floatValues.TryGetValue(def.ident, out floatValue))
+                {
+                    floatValue = def.defaultValue;
+                }
                 
                 floatUI.slider.minValue = def.minValue;
                 floatUI.slider.maxValue = def.maxValue;
@@ -261,8 +267,11 @@ namespace Belvatia.Preferences
                 intUI.gameObject.name = $"Preferences_int_{def.ident}";
 
                 var intValue = def.defaultValue;
-                // A missing key leaves intValue at 0, not the definition default.
-                manager.preferences.intValues.TryGetValue(def.ident, out intValue);
+                // A missing key takes the definition default, not 0.
+                if (!manager.preferences.intValues.TryGetValue(def.ident, out intValue))
+                {
+                    intValue = def.defaultValue;
+                }
                 
                 intUI.intInput.minValue = def.minValue;
                 intUI.intInput.maxValue = def.maxValue;
@@ -353,6 +362,8 @@ namespace Belvatia.Preferences
             // Added last, after the labels exist, so a language change relabels every row; it is
             // removed in OnDestroy.
             LocalizationState.Instance.OnLanguageChangedLate.AddListener(UpdateAllLabels);
+            // Ready only now that every row exists, not while still waiting for localization.
+            isReady = true;
         }
 
         /// <summary>
