@@ -75,7 +75,8 @@ namespace Belvatia.Preferences
             if (exists)
             {
                 string str = IO.ReadText(saveIdentifier);
-                this.preferences = JsonConvert.DeserializeObject<Preferences>(str);
+                // Read into the defaults just restored, so a setting missing from an older file keeps its default.
+                JsonConvert.PopulateObject(str, this.preferences);
                 
                 this.ReflectPreferencesToGame();
             }
