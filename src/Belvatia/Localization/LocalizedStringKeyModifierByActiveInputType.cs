@@ -21,12 +21,22 @@ namespace Belvatia.Localization
         void Awake()
         {
             activeInputDetector = ActiveInputDetector.Instance;
-            // The lambda is never removed, so the detector keeps this modifier alive after it is
+            // Removed in OnDestroy, so the detector does not keep this modifier alive after it is
             // destroyed.
-            activeInputDetector.onInputTypeChanged.AddListener((ActiveInputDetector.InputType inputType) =>
+            activeInputDetector.onInputTypeChanged.AddListener(OnInputTypeChanged);
+        }
+
+        void OnDestroy()
+        {
+            if (activeInputDetector != null)
             {
-                FireOnChangedByInherited();
-            });
+                activeInputDetector.onInputTypeChanged.RemoveListener(OnInputTypeChanged);
+            }
+        }
+
+        void OnInputTypeChanged(ActiveInputDetector.InputType inputType)
+        {
+            FireOnChangedByInherited();
         }
 
         public override string ModifyKey(string key)
