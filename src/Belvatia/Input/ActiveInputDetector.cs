@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;
@@ -58,18 +57,15 @@ namespace Belvatia.Input
         public bool IsMouseActive    => activeInputType == InputType.Mouse;
         public bool IsKeyboardActive => activeInputType == InputType.Keyboard;
 
-        List<InputAction> actions = new List<InputAction>();
-
         void Awake()
         {
             if (detectKeyboard)
             {
-                // These actions are created in code and kept in actions, so OnDestroy can disable
-                // them and they stop firing into a destroyed detector.
+                // These actions are created in code and never disabled or disposed, so they keep
+                // firing for the life of the app.
                 InputAction keyboardAction = new InputAction(type: InputActionType.Value, binding: "/<Keyboard>/anyKey");
                 keyboardAction.performed += ctx => Detected(InputType.Keyboard);
                 keyboardAction.Enable();
-                actions.Add(keyboardAction);
             }
 
             if (detectMouseButtons)
@@ -79,7 +75,6 @@ namespace Belvatia.Input
                 InputAction mouseAction = new InputAction(type: InputActionType.Value, binding: "/<Mouse>/<Button>");
                 mouseAction.performed += ctx => Detected(InputType.Mouse);
                 mouseAction.Enable();
-                actions.Add(mouseAction);
             }
 
             if (detectGamepadButtons)
@@ -87,7 +82,6 @@ namespace Belvatia.Input
                 InputAction gamepadButtonAction = new InputAction(type: InputActionType.Value, binding: "/<Gamepad>/<Button>");
                 gamepadButtonAction.performed += ctx => Detected(InputType.Gamepad);
                 gamepadButtonAction.Enable();
-                actions.Add(gamepadButtonAction);
             }
 
             // Sticks are off by default, so drift on an idle gamepad does not switch the type away
@@ -97,15 +91,6 @@ namespace Belvatia.Input
                 InputAction gamepadStickAction = new InputAction(type: InputActionType.Value, binding: "/<Gamepad>/<Stick>");
                 gamepadStickAction.performed += ctx => Detected(InputType.Gamepad);
                 gamepadStickAction.Enable();
-                actions.Add(gamepadStickAction);
-            }
-        }
-
-        void OnDestroy()
-        {
-            foreach (var action in actions)
-            {
-                action.Disable();
             }
         }
 
