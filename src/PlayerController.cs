@@ -331,9 +331,9 @@ public class PlayerController : MonoBehaviour
     /// <returns></returns>
     private bool DetectUpperObstacle()
     {
-        // Casts from the head anchor, so the distance is measured from the current head, not from
-        // the standing head position.
-        return Physics.Raycast(new Ray(GetHeadAnchor().position, Vector3.up), detectingUpperObstacleDistance, layerDetectingUpperObstacle);
+        // Casts from the head anchor up past the standing head height, so a crouched player finds
+        // any ceiling lower than a standing head.
+        return Physics.Raycast(new Ray(GetHeadAnchor().position, Vector3.up), detectingUpperObstacleDistance + heightStanding - headHeightManager.GetHeadHeight(), layerDetectingUpperObstacle);
     }
 
     /// <summary>
@@ -409,14 +409,15 @@ public class PlayerController : MonoBehaviour
         UpdateCamera();
         UpdateHeadHeight();
         UpdateHeadBob();
+        DetectFrontObstacle();
+        Move();
 
-        // Holding an interactable freezes walking but still allows looking and crouch height
-        // updates.
+        // Holding an interactable freezes walking (Move then only turns the view) but still
+        // allows looking and crouch height updates.
         if (playerHand.IsHoldingInteractable)
         {
             return;
         }
-        Move();
         UpdateStamina();
     }
 
@@ -453,7 +454,8 @@ public class PlayerController : MonoBehaviour
         }
         else // Walking
         {
-            if (isTryingToRun && enoughStamina)
+            // Running needs move input too, as the Running branch drops back to walking without it.
+            if (isTryingToRun && currentInput.sqrMagnitude >= float.Epsilon && enoughStamina)
             {
                 _moveMode = MoveMode.Running;
             }
@@ -534,7 +536,7 @@ public class PlayerController : MonoBehaviour
 
     private void DetectFrontObstacle()
     {
-        // Ray length 0.4 is fixed; nothing in the shown Update path calls this method.
+        // Ray length 0.4 is fixed; Update calls this every frame that is not a turn.
         bool sighted = Physics.Raycast(new Ray(frontObstacleDetectionRayRoot.position, frontObstacleDetectionRayRoot.forward), out var hitInfo, 0.4f, Belvatia.Data.Singleton.Singleton<LayerManager>.Instance.obstacle);
         if (sighted)
         {
@@ -563,7 +565,7 @@ public class PlayerController : MonoBehaviour
         Vector2 value = pad.gameActions.Look.ReadValue<Vector2>(); 
 
         // マウス操作かどうかを調整して感度を調整する
-        bool isHolding = false;
+        bool isHolding = playerHand.IsHoldingInteractable;
         {
             var mouse = Mouse.current;
             // Any nonzero mouse delta this frame switches to mouse sensitivity; otherwise input is
@@ -610,7 +612,7 @@ public class PlayerController : MonoBehaviour
         waistAnchor.rotation = Quaternion.Euler(0f, currentCamRot.x, 0f);
 
         // 移動を可能にする
-        if (characterController.enabled)
+        if (characterController.enabled && !isHolding)
         {
             var rotation = Quaternion.Euler(0f, currentCamRot.x, 0f);
             Vector3 forward = rotation * Vector3.forward;

@@ -76,6 +76,10 @@ namespace Game.Tests
             game.Run("press <Keyboard>/c", "wait 0.2");
             Assert.Equal(PlayerController.MoveMode.Crouching, Controller.moveMode);
             Assert.Equal(0.5f, Controller.characterController.height);
+            // A ceiling below the standing head, though well above the crouched one, keeps the player down too.
+            ceiling.transform.position += new Vector3(0f, 0.6f, 0f);
+            game.Run("press <Keyboard>/c", "wait 0.2");
+            Assert.Equal(PlayerController.MoveMode.Crouching, Controller.moveMode);
             Object.Destroy(ceiling);
             game.Run("wait 0.1", "press <Keyboard>/c", "wait 0.2");
             Assert.Equal(1.6f, Controller.characterController.height);
@@ -225,7 +229,13 @@ namespace Game.Tests
             screw.onHolding.AddListener(progress.Add);
             screw.onInteract.AddListener(() => fired++);
             StandFacing(drawer.transform.position + drawer.transform.forward, screw.transform.position);
-            game.Run("press <Keyboard>/c", "wait 1", "hold <Keyboard>/e 1.5");
+            game.Run("press <Keyboard>/c", "wait 1");
+            // The view still turns while the screw is held, at the holding sensitivity (0.1 a mouse step), and the player stays put.
+            float yaw = Yaw;
+            var at = Player.transform.position;
+            WithHeld(game, "<Keyboard>/e", "wait 0.3", "look 100 0", "wait 1.2");
+            Assert.Equal(yaw + 10f, Yaw, 1);
+            Assert.Equal(at, Player.transform.position);
             Assert.True(progress.Count > 30);
             Assert.True(progress.Zip(progress.Skip(1), (a, b) => b > a).All(rising => rising));
             Assert.InRange(progress.Last(), 1f, 1.05f);
