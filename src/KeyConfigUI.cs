@@ -71,11 +71,11 @@ public class KeyConfigUI : MonoBehaviour
 
     private IEnumerator Start()
     {
-        // Rows are built only after localization is ready, because the header text is set right
-        // before the rows exist.
+        // Rows are built only after localization is ready, and the header text is set once the
+        // headers exist.
         yield return new WaitUntil(() => SingletonExisting<Belvatia.Localization.LocalizationData>.Instance.IsReady);
-        UpdateHeaderText();
         Setup();
+        UpdateHeaderText();
     }
 
     private void Setup()

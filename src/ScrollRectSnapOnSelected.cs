@@ -109,12 +109,12 @@ public class ScrollRectSnapOnSelected : MonoBehaviour, UnityEngine.EventSystems.
         {
             if( target.position.x < rectMinX)
             {           
-                x = diff.x - rectSize.x + target.GetSize().x + offset.x;
+                x = diff.x + target.GetSize().x + offset.x;
             }
             else if(target.position.x + target.GetSize().x > rectMaxX)
             {
                 
-                x = diff.x - target.GetSize().x - offset.x;
+                x = diff.x + rectSize.x - target.GetSize().x - offset.x;
             }
         }
 

@@ -77,6 +77,9 @@ namespace Game.Tests
         {
             using var game = RoundTests.Custom(Small);
             game.Run("wait 2", "press <Keyboard>/escape", "click tabKeyConfigKeyMouse");
+            var header = Engine.FindActive("KeyConfigKeyMousePage/Rows/HeaderTemplate(Clone)/Text").GetComponent<TMPro.TMP_Text>().text;
+            Assert.Equal(SingletonExisting<Belvatia.Localization.LocalizationData>.Instance.GetText("pause", "keyconf-keymouse"), header);
+            Assert.NotEmpty(header);
             var row = Object.FindObjectsOfType<ActionBindingUI>().First(r => r.GetKey() == "Interact" && r.transform.parent.parent.name == "KeyConfigKeyMousePage");
             EventSystem.current.Click(row.GetSelectable().gameObject);
             game.Run("wait 0.1", "press <Keyboard>/f", "wait 1");
@@ -115,6 +118,46 @@ namespace Game.Tests
             EventSystem.current.SetSelectedGameObject(Engine.FindActive("tabMenu"));
             EventSystem.current.SetSelectedGameObject(Engine.FindActive("KeyConfigKeyMousePage/buttonRevertToDefault"));
             Assert.Equal("Select", source.clip.name);
+        }
+
+        static RectTransform Rect(string name, Transform parent, Vector2 size)
+        {
+            var rect = new GameObject(name).AddComponent<RectTransform>();
+            if (parent != null) rect.SetParent(parent, false);
+            rect.pivot = new Vector2(0f, 1f);
+            rect.sizeDelta = size;
+            return rect;
+        }
+
+        [Fact]
+        public void KeyboardSelectionScrollsAHorizontalListToShowTheItem()
+        {
+            using var game = new GameRun();
+            // A 300-wide viewport over a row of six 100-wide items, every pivot at the top left.
+            var viewport = Rect("Viewport", null, new Vector2(300f, 100f));
+            viewport.gameObject.AddComponent<ScrollRect>();
+            var content = Rect("Content", viewport, new Vector2(600f, 100f));
+            var items = Enumerable.Range(0, 6).Select(i =>
+            {
+                var item = Rect("Item" + i, content, new Vector2(100f, 100f));
+                item.localPosition = new Vector3(100f * i, 0f, 0f);
+                var snap = item.gameObject.AddComponent<ScrollRectSnapOnSelected>();
+                snap.axisX = true;
+                snap.axisY = false;
+                return (ISelectHandler)snap;
+            }).ToList();
+
+            // Item 4 lies past the right edge: the content moves left until the item ends at the right edge.
+            items[4].OnSelect(null);
+            Engine.RunSeconds(0.5f);
+            Assert.Equal(-200f, content.anchoredPosition.x, 3);
+
+            // Scrolled to the end, item 1 lies past the left edge: the content moves right until the item is one item in.
+            content.anchoredPosition = new Vector2(-400f, 0f);
+            content.localPosition = new Vector3(-400f, 0f, 0f);
+            items[1].OnSelect(null);
+            Engine.RunSeconds(0.5f);
+            Assert.Equal(0f, content.anchoredPosition.x, 3);
         }
     }
 }
