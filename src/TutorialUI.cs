@@ -59,6 +59,7 @@ public class TutorialUI : MonoBehaviour
             innerVisiblity = hasPlayer;
             UpdateAlpha();
         };
+        UpdateAlpha();
     }
 
     public void ShowHide(bool show)

@@ -107,6 +107,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TutorialShownAlwaysFadesInAtSetupWithThePlayerAway()
+        {
+            using var game = new GameRun();
+            new GameObject("TutorialUIArea").AddComponent<TutorialUIArea>();
+            var go = new GameObject("TutorialUI");
+            go.SetActive(false);
+            var tutorial = go.AddComponent<TutorialUI>();
+            GameHost.Scenes.Set(tutorial, "canvasGroup", go.AddComponent<CanvasGroup>());
+            tutorial.showAlways = true;
+            go.SetActive(true);
+            tutorial.Setup();
+            Engine.RunSeconds(1.1f);
+            Assert.Equal(1f, go.GetComponent<CanvasGroup>().alpha);
+        }
+
+        [Fact]
         public void DungeonTreeRunsFromTheStartThroughBranches()
         {
             using var game = Custom(Seeded);
