@@ -41,16 +41,17 @@ public class GiveUpScript : MonoBehaviour
         virtualCamera.enabled = true;
         volume.enabled = true;
         // Delays count from the Play call independently, so with defaults the figure drops at 1s,
-        // the sound plays at 3s and the fade starts at 4s.
-        DOVirtual.DelayedCall(dropFigureAfter, () => rb.isKinematic = false);
+        // the sound plays at 3s and the fade starts at 4s. They are linked to this object, so a
+        // title scene loaded early by submit kills the ones still pending.
+        DOVirtual.DelayedCall(dropFigureAfter, () => rb.isKinematic = false).SetLink(gameObject);
         DOVirtual.DelayedCall(startFadeOutAfter, () =>
         {
             var fader = FindObjectOfType<ScreenFader>();
             fader.fadeOutEase = Ease.Linear;
             fader.fadeOutDuration = fadeOutDuration;
             fader.FadeOut(GoToTitle);
-        });
-        DOVirtual.DelayedCall(playSoundAfter, () => audioSource.Play());
+        }).SetLink(gameObject);
+        DOVirtual.DelayedCall(playSoundAfter, () => audioSource.Play()).SetLink(gameObject);
         AudioListener.pause = true;
     }
 

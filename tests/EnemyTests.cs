@@ -338,6 +338,10 @@ namespace Game.Tests
             Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
             game.Run("press <Keyboard>/escape", "click buttonGiveup", "click buttonYes", "press <Keyboard>/enter", "wait 0.1");
             Assert.Equal("TitleScene", SceneManager.GetActiveScene().name);
+            // The give-up scene's pending fade does not cover the title later on.
+            game.Run("wait 5");
+            var fader = Find<Belvatia.UI.ScreenFader>();
+            Assert.False(fader.IsFading || fader.GetComponentsInChildren<UnityEngine.UI.Image>(true).Single().enabled);
         }
     }
 }

@@ -50,6 +50,13 @@ namespace DG.Tweening
             return t;
         }
 
+        /// <summary>The tween is killed once the GameObject is destroyed.</summary>
+        public static T SetLink<T>(this T t, UnityEngine.GameObject gameObject) where T : Tween
+        {
+            t.target = gameObject;
+            return t;
+        }
+
         public static Sequence Append(this Sequence s, Tween t)
         {
             s.Add(t);
