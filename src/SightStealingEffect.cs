@@ -28,8 +28,8 @@ public class SightStealingEffect : MonoBehaviour
     private void SetEffect(bool on)
     {
         filmGrain.active = on;
-        // A saturation of -1 gives no colour at all; 0 and 0 restore the profile's neutral look.
-        colorAdjustments.saturation.value = on ? -1f : 0f;
+        // A saturation of -100 gives no colour at all; 0 and 0 restore the profile's neutral look.
+        colorAdjustments.saturation.value = on ? -100f : 0f;
         colorAdjustments.contrast.value = on ? 60f : 0f;
     }
 }

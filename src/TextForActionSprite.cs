@@ -64,6 +64,15 @@ public class TextForActionSprite : MonoBehaviour
         UpdateText();
     }
 
+    private void OnDestroy()
+    {
+        // The gamepad singleton outlives this object, so its device event must let go of it here.
+        if (!VirtualGamepad.IsShuttingDown)
+        {
+            SingletonExisting<VirtualGamepad>.Instance.helper.onActiveDeviceChanged -= UpdateText;
+        }
+    }
+
     [ContextMenu("UpdateText")]
     public void UpdateText()
     {
