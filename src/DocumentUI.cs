@@ -169,8 +169,9 @@ public class DocumentUI : SingletonExisting<DocumentUI>
         if (Time.unscaledTime - unscaledTimeToggled < 0.1f) { return false; }
 
         // Empty pages are dropped, so "A<pagebreak><pagebreak>B" gives two pages; a message with
-        // no text at all gives an empty array and the index 0 lookup below would fail.
+        // no text at all gives one empty page.
         pageTextArray = message.Split(pageSeparator, System.StringSplitOptions.RemoveEmptyEntries);
+        if (pageTextArray.Length == 0) { pageTextArray = new[] { "" }; }
         pageIndex = 0;
         UpdateTextByIndex();
 

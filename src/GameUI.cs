@@ -47,7 +47,7 @@ public class GameUI : SingletonExisting<GameUI>
 
     public MeterUI meterBreath;
 
-    int preTimeSec;
+    int preTimeSec = -1;
 
     protected override void Awake()
     {

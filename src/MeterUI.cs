@@ -48,6 +48,12 @@ public class MeterUI : MonoBehaviour
         rootLocalPos0 = root.localPosition;
     }
 
+    private void OnDestroy()
+    {
+        // The threshold shake loops forever, so it is killed with the meter.
+        shakeSeq?.Kill();
+    }
+
     public void SetValue(float value01)
     {
         content.sizeDelta = new Vector2(width * Mathf.Clamp01(value01), content.sizeDelta.y);

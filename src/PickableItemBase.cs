@@ -34,12 +34,11 @@ public class PickableItemBase : MonoBehaviour
     {
         yield return new WaitUntil(() => LocalizationData.Instance.IsReady);
         LocalizationData.Instance.AddSetter(messageGroup, messageKey, text => messageForInteractable = text, this);
-        // Setup is skipped when no Interactable is assigned, but the message setup below still
-        // uses intr.
+        // Setup and the message setup below are both skipped when no Interactable is assigned.
         if (intr != null) { Setup(intr); }
 
         // Derived components that set this flag supply their own message function.
-        if (!overwriteByInheritedComponent)
+        if (!overwriteByInheritedComponent && intr != null)
         {
             intr.SetMessageFunc(() =>     
                 Belvatia.Data.Optional.Optional<string>.Create(messageForInteractable)
