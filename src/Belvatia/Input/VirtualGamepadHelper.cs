@@ -455,9 +455,9 @@ namespace Belvatia.Input
 			EnableActions(true);
 		}
 
-        private void printIf(string text, bool p)
+        private void printIf(string text, bool doesPrint)
         {
-			if (p) {
+			if (doesPrint) {
 				print(text);
 			}
         }
