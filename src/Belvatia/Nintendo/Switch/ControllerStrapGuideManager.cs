@@ -25,11 +25,11 @@ namespace Belvatia.Nintendo.Switch
                 }
                 else
                 {
-                    GameObject obj = new GameObject("ControllerStrapGuideManager");
-                    var component = obj.AddComponent<ControllerStrapGuideManager>();
+                    GameObject managerObject = new GameObject("ControllerStrapGuideManager");
+                    var manager = managerObject.AddComponent<ControllerStrapGuideManager>();
                     //これ呼ばないと Awake すら呼ばれない
                     
-                    return component;
+                    return manager;
                 }
             }
         }
