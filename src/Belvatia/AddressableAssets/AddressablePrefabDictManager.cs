@@ -32,9 +32,9 @@ namespace Belvatia.AddressableAssets {
                 handles.Add(handle);
                 var go = handle.Result;
                 // The prefab's root must carry TPrefab, otherwise ToKey receives null.
-                var go2 = go.GetComponent<TPrefab>();
-                var key = ToKey(go2);
-                dict[key] = go2;
+                var prefab = go.GetComponent<TPrefab>();
+                var key = ToKey(prefab);
+                dict[key] = prefab;
             }
 
             isReady = true;
