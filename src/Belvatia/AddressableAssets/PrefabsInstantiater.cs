@@ -60,12 +60,12 @@ namespace Belvatia.AddressableAssets
             for (int i = 0; i < prefabReferences.Count; i++)
             {
                 var prefabRef = prefabReferences[i];
-                var go = Addressables.InstantiateAsync(prefabRef);
+                var handle = Addressables.InstantiateAsync(prefabRef);
                 // Awaiting each prefab before starting the next keeps gameObjects in the same
                 // order as prefabReferences.
-                await go.Task;
-                gameObjects.Add(go.Result);
-                handles.Add(go);
+                await handle.Task;
+                gameObjects.Add(handle.Result);
+                handles.Add(handle);
             }
         }
     }
