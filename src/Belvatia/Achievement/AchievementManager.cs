@@ -51,30 +51,30 @@ namespace Belvatia.Achievement
 
         public bool IsUnlocked(AchievementObject acv)
         {
-            var flag = false;
+            var unlocked = false;
 
             // The first answer for an id is kept until Unlock or Clear overwrites it.
-            if (cache.TryGetValue(acv.AchievementId, out flag))
+            if (cache.TryGetValue(acv.AchievementId, out unlocked))
             {
-                return flag;
+                return unlocked;
             }
 
-            bool _out;
+            bool achieved;
 
             // If GetAchievement returns false, the local set answers instead.
             if (SteamManager.Initialized &&
                 ignoreSteamworks == false &&
-                SteamUserStats.GetAchievement(acv.AchievementId, out _out)
+                SteamUserStats.GetAchievement(acv.AchievementId, out achieved)
                )
             {
-                cache[acv.AchievementId] = _out;
-                return _out;
+                cache[acv.AchievementId] = achieved;
+                return achieved;
             }
             else
             {
-                flag = achievements.Contains(acv.AchievementId);
-                cache[acv.AchievementId] = flag;
-                return flag;
+                unlocked = achievements.Contains(acv.AchievementId);
+                cache[acv.AchievementId] = unlocked;
+                return unlocked;
             }
         }
 
