@@ -47,22 +47,22 @@ namespace Belvatia.Data.Optional {
             }
         }
 
-        public void Match(Action<T> func1, Action func2) {
+        public void Match(Action<T> onSome, Action onNone) {
             if (HasValue) {
                 // A null action is skipped in either branch.
-                func1?.Invoke(data[0]);
+                onSome?.Invoke(data[0]);
             }
             else {
-                func2?.Invoke();
+                onNone?.Invoke();
             }
         }
 
-        public U Match<U>(Func<T, U> func1, Func<U> func2) {
+        public U Match<U>(Func<T, U> onSome, Func<U> onNone) {
             if (HasValue) {
-                return func1(this.data[0]);
+                return onSome(this.data[0]);
             }
             else {
-                return func2();
+                return onNone();
             }
         }
 
