@@ -62,8 +62,8 @@ namespace Belvatia.Preferences
         [ContextMenu("Save to file")]
         public void SaveToFile()
         {
-            string str = JsonConvert.SerializeObject(this.preferences, Formatting.Indented);
-            IO.WriteText(saveIdentifier, str);
+            string json = JsonConvert.SerializeObject(this.preferences, Formatting.Indented);
+            IO.WriteText(saveIdentifier, json);
             isChanged = false;
         }
         
@@ -74,9 +74,9 @@ namespace Belvatia.Preferences
             this.RestoreFromPreset();
             if (exists)
             {
-                string str = IO.ReadText(saveIdentifier);
+                string json = IO.ReadText(saveIdentifier);
                 // Read into the defaults just restored, so a setting missing from an older file keeps its default.
-                JsonConvert.PopulateObject(str, this.preferences);
+                JsonConvert.PopulateObject(json, this.preferences);
                 
                 this.ReflectPreferencesToGame();
             }
