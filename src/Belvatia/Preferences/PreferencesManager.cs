@@ -85,17 +85,17 @@ namespace Belvatia.Preferences
 
         public void RestoreFromPreset()
         {
-            foreach (var ele in this.definition.boolSettings)
+            foreach (var def in this.definition.boolSettings)
             {
-                this.preferences.boolValues[ele.ident] = ele.defaultValue;
+                this.preferences.boolValues[def.ident] = def.defaultValue;
             }
-            foreach (var ele in this.definition.floatSettings)
+            foreach (var def in this.definition.floatSettings)
             {
-                this.preferences.floatValues[ele.ident] = ele.defaultValue;
+                this.preferences.floatValues[def.ident] = def.defaultValue;
             }
-            foreach (var ele in this.definition.intSettings)
+            foreach (var def in this.definition.intSettings)
             {
-                this.preferences.intValues[ele.ident] = ele.defaultValue;
+                this.preferences.intValues[def.ident] = def.defaultValue;
             }
             this.ReflectPreferencesToGame();
         }
