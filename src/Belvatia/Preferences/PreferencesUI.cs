@@ -28,7 +28,7 @@ namespace Belvatia.Preferences
             public List<Selectable> allSelectables;
             
             // Main top selectable
-            public Selectable mainTopSelectableMain;
+            public Selectable mainTopSelectable;
             
             // Top selectables
             public List<Selectable> topSelectables;
@@ -183,7 +183,7 @@ namespace Belvatia.Preferences
                     order = def.order,
 
                     allSelectables = new List<Selectable>() { boolUI.toggle },
-                    mainTopSelectableMain = boolUI.toggle,
+                    mainTopSelectable = boolUI.toggle,
                     topSelectables = new List<Selectable>() { boolUI.toggle },
                     mainBottomSelectable = boolUI.toggle,
                     bottomSelectables = new List<Selectable>() { boolUI.toggle },
@@ -245,7 +245,7 @@ namespace Belvatia.Preferences
                     order = def.order,
 
                     allSelectables = new List<Selectable>() { floatUI.slider },
-                    mainTopSelectableMain = floatUI.slider,
+                    mainTopSelectable = floatUI.slider,
                     topSelectables = new List<Selectable>() { floatUI.slider },
                     mainBottomSelectable = floatUI.slider,
                     bottomSelectables = new List<Selectable>() { floatUI.slider },
@@ -310,7 +310,7 @@ namespace Belvatia.Preferences
                 sortInfo.allSelectables = new List<Selectable>();
                 sortInfo.allSelectables.AddRange(intUI.intInput.TopSelectables);
                 sortInfo.allSelectables.AddRange(intUI.intInput.BottomSelectables);
-                sortInfo.mainTopSelectableMain = intUI.intInput.TopSelectable;
+                sortInfo.mainTopSelectable = intUI.intInput.TopSelectable;
                 sortInfo.topSelectables = intUI.intInput.TopSelectables;
                 sortInfo.mainBottomSelectable = intUI.intInput.BottomSelectable;
                 sortInfo.bottomSelectables = intUI.intInput.BottomSelectables;
@@ -418,7 +418,7 @@ namespace Belvatia.Preferences
 
                     if (i + 1 < sortInfos.Count)
                     {
-                        bNavi.selectOnDown = sortInfos[i + 1].mainTopSelectableMain;
+                        bNavi.selectOnDown = sortInfos[i + 1].mainTopSelectable;
                     }
                     else if (selectableBelow != null)
                     {
@@ -430,7 +430,7 @@ namespace Belvatia.Preferences
                     }
                     else
                     {
-                        bNavi.selectOnDown = sortInfos[0].mainTopSelectableMain;
+                        bNavi.selectOnDown = sortInfos[0].mainTopSelectable;
                     }
                     
                     b.navigation = bNavi;
@@ -515,7 +515,7 @@ namespace Belvatia.Preferences
             }
             
             // Selects the first row's top control after sorting.
-            sortInfos[0].mainTopSelectableMain.Select();
+            sortInfos[0].mainTopSelectable.Select();
         }
 
         /// <summary>
@@ -527,8 +527,8 @@ namespace Belvatia.Preferences
 
             foreach (var sortInfo in sortInfos)
             {
-                answer.Add(sortInfo.mainTopSelectableMain);
-                if (sortInfo.mainTopSelectableMain != sortInfo.mainBottomSelectable)
+                answer.Add(sortInfo.mainTopSelectable);
+                if (sortInfo.mainTopSelectable != sortInfo.mainBottomSelectable)
                 {
                     answer.Add(sortInfo.mainBottomSelectable);
                 }
