@@ -22,7 +22,7 @@ namespace Belvatia.Preferences
         {
             public string ident;
 
-            public Transform t;
+            public Transform transform;
             
             // All selectables
             public List<Selectable> allSelectables;
@@ -179,7 +179,7 @@ namespace Belvatia.Preferences
                 var sortInfo = new SortInfo
                 {
                     ident = def.ident,
-                    t = boolUI.transform,
+                    transform = boolUI.transform,
                     order = def.order,
 
                     allSelectables = new List<Selectable>() { boolUI.toggle },
@@ -241,7 +241,7 @@ namespace Belvatia.Preferences
                 var sortInfo = new SortInfo
                 {
                     ident = def.ident,
-                    t = floatUI.transform,
+                    transform = floatUI.transform,
                     order = def.order,
 
                     allSelectables = new List<Selectable>() { floatUI.slider },
@@ -301,7 +301,7 @@ namespace Belvatia.Preferences
                 var sortInfo = new SortInfo
                 {
                     ident = def.ident,
-                    t = intUI.transform,
+                    transform = intUI.transform,
                     order = def.order,
                 };
                 
@@ -346,7 +346,7 @@ namespace Belvatia.Preferences
             {
                 // Sibling order makes the layout follow the sorted order, with index matching list
                 // position.
-                sortInfos[i].t.SetSiblingIndex(i);
+                sortInfos[i].transform.SetSiblingIndex(i);
             }
             
             SetupExplicitNavigation();
