@@ -382,58 +382,58 @@ namespace Belvatia.Preferences
             {
                 var sortInfo = sortInfos[i];
                 
-                foreach (var v in sortInfo.topSelectables)
+                foreach (var top in sortInfo.topSelectables)
                 {
                     // Navigation is a struct, so it is copied, edited and assigned back; editing
-                    // v.navigation in place would have no effect.
-                    var vNavi = v.navigation;
-                    vNavi.mode = Navigation.Mode.Explicit;
+                    // top.navigation in place would have no effect.
+                    var topNavi = top.navigation;
+                    topNavi.mode = Navigation.Mode.Explicit;
                     
                     if (i - 1 >= 0)
                     {
-                        vNavi.selectOnUp = sortInfos[i - 1].mainBottomSelectable;
+                        topNavi.selectOnUp = sortInfos[i - 1].mainBottomSelectable;
                     }
                     else if (selectableAbove != null)
                     {
-                        vNavi.selectOnUp = selectableAbove;
+                        topNavi.selectOnUp = selectableAbove;
                         
                         var aboveNavi = selectableAbove.navigation;
                         // Points the outside control back at this row so moving down from it
                         // enters the list.
-                        aboveNavi.selectOnDown = v;
+                        aboveNavi.selectOnDown = top;
                         selectableAbove.navigation = aboveNavi;
                     }
                     else
                     {
-                        vNavi.selectOnUp = sortInfos[^1].mainBottomSelectable;    
+                        topNavi.selectOnUp = sortInfos[^1].mainBottomSelectable;    
                     }
                     
-                    v.navigation = vNavi;
+                    top.navigation = topNavi;
                 }
                 
-                foreach (var b in sortInfo.bottomSelectables)
+                foreach (var bottom in sortInfo.bottomSelectables)
                 {
-                    var bNavi = b.navigation;
-                    bNavi.mode = Navigation.Mode.Explicit;
+                    var bottomNavi = bottom.navigation;
+                    bottomNavi.mode = Navigation.Mode.Explicit;
 
                     if (i + 1 < sortInfos.Count)
                     {
-                        bNavi.selectOnDown = sortInfos[i + 1].mainTopSelectable;
+                        bottomNavi.selectOnDown = sortInfos[i + 1].mainTopSelectable;
                     }
                     else if (selectableBelow != null)
                     {
-                        bNavi.selectOnDown = selectableBelow;
+                        bottomNavi.selectOnDown = selectableBelow;
                         
                         var belowNavi = selectableBelow.navigation;
-                        belowNavi.selectOnUp = b;
+                        belowNavi.selectOnUp = bottom;
                         selectableBelow.navigation = belowNavi;
                     }
                     else
                     {
-                        bNavi.selectOnDown = sortInfos[0].mainTopSelectable;
+                        bottomNavi.selectOnDown = sortInfos[0].mainTopSelectable;
                     }
                     
-                    b.navigation = bNavi;
+                    bottom.navigation = bottomNavi;
                 }
             }
         }
