@@ -58,8 +58,8 @@ namespace Belvatia.Format {
                     if(text.First() == '"') {
                         int indexCloseQuot = text.IndexOf('"', 1);
                         while (indexCloseQuot > 0 && indexCloseQuot + 1 < text.Length && text[indexCloseQuot + 1] == '"') indexCloseQuot = text.IndexOf('"', indexCloseQuot + 2);
-                        string s1 = text.Substring(1, indexCloseQuot - 1).Replace("\"\"", "\"");
-                        elements.Add(s1);
+                        string cell = text.Substring(1, indexCloseQuot - 1).Replace("\"\"", "\"");
+                        elements.Add(cell);
                         int indexNext = indexCloseQuot + 2;
                         // When the quoted cell is the last one in the row, the next index passes
                         // the end.
@@ -72,8 +72,8 @@ namespace Belvatia.Format {
                             elements.Add("");
                             text = text.Substring(1);
                         } else if(indexOfComma > 0) {
-                            string s = text.Substring(0, indexOfComma);
-                            elements.Add(s);
+                            string cell = text.Substring(0, indexOfComma);
+                            elements.Add(cell);
                             text = text.Substring(indexOfComma + 1);
                         } else {
                             elements.Add(text);
