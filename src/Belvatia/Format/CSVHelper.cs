@@ -9,7 +9,7 @@ namespace Belvatia.Format {
         public static CSV Parse(string content, bool hasHeader, char separator = ',', int upperRowCountForSafe = 10000) {
             // Stripping CR first lets CRLF files split into the same rows as LF files.
             string contentNoCR = content.Replace("\r", "");
-            string[] rows0 = contentNoCR.Split('\n');
+            string[] lines = contentNoCR.Split('\n');
             var rows = new List<string>();
 
             // Concat newlines(\n) which are inside ""s in 1 string
@@ -17,8 +17,8 @@ namespace Belvatia.Format {
             // A line is joined to the next while its running count of double quotes is odd, so a
             // quoted cell holding a newline stays one row. For example, 'a,"x' and 'y"' become
             // 'a,"x\ny"'.
-            foreach (var row in rows0) {
-                insideRow += row;
+            foreach (var line in lines) {
+                insideRow += line;
                 if(insideRow.Count(ch => ch == '"') % 2 == 0) {
                     rows.Add(insideRow);
                     insideRow = "";
