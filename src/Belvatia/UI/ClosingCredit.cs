@@ -125,12 +125,12 @@ namespace Belvatia.UI
 
           var text = go.AddComponent<TextMeshProUGUI>();
           var title = "";
-          foreach (var state in block.titles)
+          foreach (var localizedTitle in block.titles)
           {
             // The language is read once here, at build time.
-            if (LocalizationState.Instance.language == state.language)
+            if (LocalizationState.Instance.language == localizedTitle.language)
             {
-              title = state.title;
+              title = localizedTitle.title;
               break;
             }
           }
