@@ -32,18 +32,18 @@ namespace Belvatia.UI
     /// </summary>
     public void StartLoading(string taskName)
     {
-      taskByNames.Add(taskName);
+      taskNames.Add(taskName);
       UpdateEnabledByTasks(taskName);
     }
 
     public void EndLoading(string taskName)
     {
       // Removes only one occurrence; an unknown name changes nothing.
-      taskByNames.Remove(taskName);
+      taskNames.Remove(taskName);
       UpdateEnabledByTasks(taskName);
     }
 
-    List<string> taskByNames = new List<string>();
+    List<string> taskNames = new List<string>();
 
     int taskCounter;
     
@@ -118,8 +118,8 @@ namespace Belvatia.UI
     {
       // Named tasks and awaited tasks count separately; the indicator shows while either is
       // non-zero.
-      this.enabled = taskByNames.Count > 0 || taskCounter > 0;
-      print($"LoadingUI.UpdateEnabledByTasks@{taskName} {enabled} = {taskByNames.Count} || {taskCounter}");
+      this.enabled = taskNames.Count > 0 || taskCounter > 0;
+      print($"LoadingUI.UpdateEnabledByTasks@{taskName} {enabled} = {taskNames.Count} || {taskCounter}");
     }
   }
 }
