@@ -76,7 +76,7 @@ namespace Belvatia.Random
         /// <returns>next int</returns>
         public int NextInt()
         {
-            return (int)(Next() % 2147483647);
+            return (int)(Next() % int.MaxValue);
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace Belvatia.Random
         /// <returns>next float</returns>
         public float NextFloat()
         {
-            return (float)Next() / 4294967295f;
+            return (float)Next() / uint.MaxValue;
         }
 
         /// <summary>
