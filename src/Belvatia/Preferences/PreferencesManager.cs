@@ -62,8 +62,8 @@ namespace Belvatia.Preferences
         [ContextMenu("Save to file")]
         public void SaveToFile()
         {
-            string str = JsonConvert.SerializeObject(this.preferences, Formatting.Indented);
-            IO.WriteText(saveIdentifier, str);
+            string json = JsonConvert.SerializeObject(this.preferences, Formatting.Indented);
+            IO.WriteText(saveIdentifier, json);
             isChanged = false;
         }
         
@@ -74,9 +74,9 @@ namespace Belvatia.Preferences
             this.RestoreFromPreset();
             if (exists)
             {
-                string str = IO.ReadText(saveIdentifier);
+                string json = IO.ReadText(saveIdentifier);
                 // Read into the defaults just restored, so a setting missing from an older file keeps its default.
-                JsonConvert.PopulateObject(str, this.preferences);
+                JsonConvert.PopulateObject(json, this.preferences);
                 
                 this.ReflectPreferencesToGame();
             }
@@ -85,17 +85,17 @@ namespace Belvatia.Preferences
 
         public void RestoreFromPreset()
         {
-            foreach (var ele in this.definition.boolSettings)
+            foreach (var def in this.definition.boolSettings)
             {
-                this.preferences.boolValues[ele.ident] = ele.defaultValue;
+                this.preferences.boolValues[def.ident] = def.defaultValue;
             }
-            foreach (var ele in this.definition.floatSettings)
+            foreach (var def in this.definition.floatSettings)
             {
-                this.preferences.floatValues[ele.ident] = ele.defaultValue;
+                this.preferences.floatValues[def.ident] = def.defaultValue;
             }
-            foreach (var ele in this.definition.intSettings)
+            foreach (var def in this.definition.intSettings)
             {
-                this.preferences.intValues[ele.ident] = ele.defaultValue;
+                this.preferences.intValues[def.ident] = def.defaultValue;
             }
             this.ReflectPreferencesToGame();
         }

@@ -22,13 +22,13 @@ namespace Belvatia.Preferences
         {
             public string ident;
 
-            public Transform t;
+            public Transform transform;
             
             // All selectables
             public List<Selectable> allSelectables;
             
             // Main top selectable
-            public Selectable mainTopSelectableMain;
+            public Selectable mainTopSelectable;
             
             // Top selectables
             public List<Selectable> topSelectables;
@@ -179,11 +179,11 @@ namespace Belvatia.Preferences
                 var sortInfo = new SortInfo
                 {
                     ident = def.ident,
-                    t = boolUI.transform,
+                    transform = boolUI.transform,
                     order = def.order,
 
                     allSelectables = new List<Selectable>() { boolUI.toggle },
-                    mainTopSelectableMain = boolUI.toggle,
+                    mainTopSelectable = boolUI.toggle,
                     topSelectables = new List<Selectable>() { boolUI.toggle },
                     mainBottomSelectable = boolUI.toggle,
                     bottomSelectables = new List<Selectable>() { boolUI.toggle },
@@ -241,11 +241,11 @@ namespace Belvatia.Preferences
                 var sortInfo = new SortInfo
                 {
                     ident = def.ident,
-                    t = floatUI.transform,
+                    transform = floatUI.transform,
                     order = def.order,
 
                     allSelectables = new List<Selectable>() { floatUI.slider },
-                    mainTopSelectableMain = floatUI.slider,
+                    mainTopSelectable = floatUI.slider,
                     topSelectables = new List<Selectable>() { floatUI.slider },
                     mainBottomSelectable = floatUI.slider,
                     bottomSelectables = new List<Selectable>() { floatUI.slider },
@@ -301,7 +301,7 @@ namespace Belvatia.Preferences
                 var sortInfo = new SortInfo
                 {
                     ident = def.ident,
-                    t = intUI.transform,
+                    transform = intUI.transform,
                     order = def.order,
                 };
                 
@@ -310,7 +310,7 @@ namespace Belvatia.Preferences
                 sortInfo.allSelectables = new List<Selectable>();
                 sortInfo.allSelectables.AddRange(intUI.intInput.TopSelectables);
                 sortInfo.allSelectables.AddRange(intUI.intInput.BottomSelectables);
-                sortInfo.mainTopSelectableMain = intUI.intInput.TopSelectable;
+                sortInfo.mainTopSelectable = intUI.intInput.TopSelectable;
                 sortInfo.topSelectables = intUI.intInput.TopSelectables;
                 sortInfo.mainBottomSelectable = intUI.intInput.BottomSelectable;
                 sortInfo.bottomSelectables = intUI.intInput.BottomSelectables;
@@ -346,7 +346,7 @@ namespace Belvatia.Preferences
             {
                 // Sibling order makes the layout follow the sorted order, with index matching list
                 // position.
-                sortInfos[i].t.SetSiblingIndex(i);
+                sortInfos[i].transform.SetSiblingIndex(i);
             }
             
             SetupExplicitNavigation();
@@ -382,58 +382,58 @@ namespace Belvatia.Preferences
             {
                 var sortInfo = sortInfos[i];
                 
-                foreach (var v in sortInfo.topSelectables)
+                foreach (var top in sortInfo.topSelectables)
                 {
                     // Navigation is a struct, so it is copied, edited and assigned back; editing
-                    // v.navigation in place would have no effect.
-                    var vNavi = v.navigation;
-                    vNavi.mode = Navigation.Mode.Explicit;
+                    // top.navigation in place would have no effect.
+                    var topNavi = top.navigation;
+                    topNavi.mode = Navigation.Mode.Explicit;
                     
                     if (i - 1 >= 0)
                     {
-                        vNavi.selectOnUp = sortInfos[i - 1].mainBottomSelectable;
+                        topNavi.selectOnUp = sortInfos[i - 1].mainBottomSelectable;
                     }
                     else if (selectableAbove != null)
                     {
-                        vNavi.selectOnUp = selectableAbove;
+                        topNavi.selectOnUp = selectableAbove;
                         
                         var aboveNavi = selectableAbove.navigation;
                         // Points the outside control back at this row so moving down from it
                         // enters the list.
-                        aboveNavi.selectOnDown = v;
+                        aboveNavi.selectOnDown = top;
                         selectableAbove.navigation = aboveNavi;
                     }
                     else
                     {
-                        vNavi.selectOnUp = sortInfos[^1].mainBottomSelectable;    
+                        topNavi.selectOnUp = sortInfos[^1].mainBottomSelectable;    
                     }
                     
-                    v.navigation = vNavi;
+                    top.navigation = topNavi;
                 }
                 
-                foreach (var b in sortInfo.bottomSelectables)
+                foreach (var bottom in sortInfo.bottomSelectables)
                 {
-                    var bNavi = b.navigation;
-                    bNavi.mode = Navigation.Mode.Explicit;
+                    var bottomNavi = bottom.navigation;
+                    bottomNavi.mode = Navigation.Mode.Explicit;
 
                     if (i + 1 < sortInfos.Count)
                     {
-                        bNavi.selectOnDown = sortInfos[i + 1].mainTopSelectableMain;
+                        bottomNavi.selectOnDown = sortInfos[i + 1].mainTopSelectable;
                     }
                     else if (selectableBelow != null)
                     {
-                        bNavi.selectOnDown = selectableBelow;
+                        bottomNavi.selectOnDown = selectableBelow;
                         
                         var belowNavi = selectableBelow.navigation;
-                        belowNavi.selectOnUp = b;
+                        belowNavi.selectOnUp = bottom;
                         selectableBelow.navigation = belowNavi;
                     }
                     else
                     {
-                        bNavi.selectOnDown = sortInfos[0].mainTopSelectableMain;
+                        bottomNavi.selectOnDown = sortInfos[0].mainTopSelectable;
                     }
                     
-                    b.navigation = bNavi;
+                    bottom.navigation = bottomNavi;
                 }
             }
         }
@@ -515,7 +515,7 @@ namespace Belvatia.Preferences
             }
             
             // Selects the first row's top control after sorting.
-            sortInfos[0].mainTopSelectableMain.Select();
+            sortInfos[0].mainTopSelectable.Select();
         }
 
         /// <summary>
@@ -527,8 +527,8 @@ namespace Belvatia.Preferences
 
             foreach (var sortInfo in sortInfos)
             {
-                answer.Add(sortInfo.mainTopSelectableMain);
-                if (sortInfo.mainTopSelectableMain != sortInfo.mainBottomSelectable)
+                answer.Add(sortInfo.mainTopSelectable);
+                if (sortInfo.mainTopSelectable != sortInfo.mainBottomSelectable)
                 {
                     answer.Add(sortInfo.mainBottomSelectable);
                 }
