@@ -64,14 +64,14 @@ public class ActionBindingUI : MonoBehaviour
 
     public void UpdateFromAction()
     {
-        foreach (InputBinding binding2 in action.bindings)
+        foreach (InputBinding actionBinding in action.bindings)
         {
             // A binding is matched by both group and name; composite parts share an action and are
             // told apart only by name.
-            if(binding2.groups != groups) { continue; }
-            if(binding2.name != bindingName) { continue; }
+            if(actionBinding.groups != groups) { continue; }
+            if(actionBinding.name != bindingName) { continue; }
 
-            UpdateWithNewBinding(binding2);
+            UpdateWithNewBinding(actionBinding);
             break;
         }
     }
@@ -116,7 +116,7 @@ public class ActionBindingUI : MonoBehaviour
         overridedMark.enabled = overrided;
     }
 
-    public Selectable GetSelectable() => rebindButton as Selectable;
+    public Selectable GetSelectable() => rebindButton;
 
     public string GetKey()
     {
