@@ -36,8 +36,8 @@ public class CandleManager : MonoBehaviour
             float posZ = u * Mathf.Sin(angle);
 
             var pos = transform.position + new Vector3(posX, 0f, posZ);
-            var go = Instantiate(candlePrefab, pos, Quaternion.identity, transform);
-            candles.Add(go);
+            var candle = Instantiate(candlePrefab, pos, Quaternion.identity, transform);
+            candles.Add(candle);
         }
 
         centerLight.enabled = true;

@@ -20,8 +20,8 @@ public class CandleManagerLinear : MonoBehaviour
         for (int i = 0; i < num; i++)
         {
             var pos = GetPosition(i, num);
-            var go = Instantiate(candlePrefab, pos, Quaternion.identity, transform);
-            candles.Add(go);
+            var candle = Instantiate(candlePrefab, pos, Quaternion.identity, transform);
+            candles.Add(candle);
         }
     }
 
