@@ -200,9 +200,9 @@ public class DocumentUI : SingletonExisting<DocumentUI>
         unscaledTimeToggled = Time.unscaledTime;
 
         // GENERATE Page Dots
-        foreach (var page in pageDotsGenerated)
+        foreach (var dot in pageDotsGenerated)
         {
-            Destroy(page.gameObject);
+            Destroy(dot.gameObject);
         }
         pageDotsGenerated.Clear();
         // Dots are rebuilt on every open so their count always matches the page count of the
