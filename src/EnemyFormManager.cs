@@ -20,15 +20,15 @@ public class EnemyFormManager : MonoBehaviour
 	/// Runs once; later calls are ignored, so the skin cannot be swapped. Index maps 0→A, 1→C, 2→B,
 	/// repeating every three.
 	/// </summary>
-	public void Setup(int i)
+	public void Setup(int index)
 	{
 		if (didSetup)
 			return;
 		didSetup = true;
 
-		if(i%3==0)
+		if(index%3==0)
 			SetActiveForm(EnemyForm.A);
-		else if (i % 3 == 1)
+		else if (index % 3 == 1)
 			SetActiveForm(EnemyForm.C);
 		else 
 			SetActiveForm(EnemyForm.B);
