@@ -514,7 +514,7 @@ public class MainGameSystem : MonoBehaviour
     // =============================================================================
     int PlaceEnemies(int number)
     {
-        int num = 0;
+        int numPlaced = 0;
 
         // Enemies are placed first in main path rooms at depth 2 or more, one per room, away from
         // the start. When those run out, branch rooms are used.
@@ -527,7 +527,7 @@ public class MainGameSystem : MonoBehaviour
                 rooms = Singleton<DungeonTreeAnalyzer>.Instance.BranchPathRooms.ToList();
                 if (rooms.Count == 0)
                 {
-                    return num;
+                    return numPlaced;
                 }
             }
 
@@ -540,26 +540,26 @@ public class MainGameSystem : MonoBehaviour
             // The enemy index is passed to its form setup.
             enemy.enemyFormManager.Setup(i);
 
-            ++num;
+            ++numPlaced;
         }
 
-        return num;
+        return numPlaced;
     }
 
     // =============================================================================
     int PlaceEscapees(int number)
     {
         // Figures go into branches first, and only the rest go onto the main path.
-        int num = PlaceEscapeeInBranches(number);
+        int numInBranches = PlaceEscapeeInBranches(number);
 
-        int residue = number - num;
+        int residue = number - numInBranches;
         int placedOnMainPath = 0;
         if (residue > 0)
         {
             placedOnMainPath = PlaceEscapeeOnMainPath(residue);
         }
 
-        return num + placedOnMainPath;
+        return numInBranches + placedOnMainPath;
     }
 
     // =============================================================================
@@ -568,7 +568,7 @@ public class MainGameSystem : MonoBehaviour
         var rs = Belvatia.Random.RandomStreamS.Instance.rs;
 
         var branches = rs.Shuffle(Singleton<DungeonTreeAnalyzer>.Instance.Branches).ToList();
-        int n = 0;
+        int numPlaced = 0;
 
         var assignedBranchPath = new HashSet<DungeonTreeAnalyzer.Branch>();
 
@@ -610,12 +610,12 @@ public class MainGameSystem : MonoBehaviour
                 // A branch counts as used only after a figure is really placed there.
                 assignedBranchPath.Add(branch);
 
-                ++n;
+                ++numPlaced;
                 break;
             }
         }
 
-        return n;
+        return numPlaced;
     }
 
     // =============================================================================
@@ -627,7 +627,7 @@ public class MainGameSystem : MonoBehaviour
         // can rooms with a figure get a second one.
         var rooms = rs.Shuffle(Singleton<DungeonTreeAnalyzer>.Instance.MainPathRooms
             .Where(room => room.HasAnyEmptyHidableEscapeeHolder() && room.HasAnyFilledHidableEscapeeHolder() == false)).ToList();
-        int num = 0;
+        int numPlaced = 0;
         for (int i = 0; i < number; ++i)
         {
             if (rooms.Count() == 0)
@@ -650,10 +650,10 @@ public class MainGameSystem : MonoBehaviour
             // rebuilt.
             rooms.Remove(room);
 
-            ++num;
+            ++numPlaced;
         }
 
-        return num;
+        return numPlaced;
     }
 
     int CalcNumNailRequired()
