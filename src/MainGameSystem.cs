@@ -884,29 +884,29 @@ public class MainGameSystem : MonoBehaviour
         {
             // Figures in holders, figures out in the world and nailed ones all count. Only the
             // missing number is placed again.
-            var escapee1 = hidableEscapeeHolders.Where(hld => hld.HasEscapee).Count();
-            var escapee2 = FindObjectsOfType<Escapee>().Length;
-            var escapee = gameStatus.numNailed + escapee2 + escapee1;
-            var num = gameSettings.numEscapee - escapee;
-            if (num > 0)
+            var numInHolders = hidableEscapeeHolders.Where(hld => hld.HasEscapee).Count();
+            var numInWorld = FindObjectsOfType<Escapee>().Length;
+            var numEscapees = gameStatus.numNailed + numInWorld + numInHolders;
+            var numMissing = gameSettings.numEscapee - numEscapees;
+            if (numMissing > 0)
             {
-                PlaceEscapees(num);
+                PlaceEscapees(numMissing);
             }
         }
 
         // 足りない数だけ、アイテムを生成・再配置
         {
             var numNailsInInventory = player.inventory.NumNail;
-            var numNailsIn = itemHolders.Where(hld => hld.HasItem && hld.CurrentIdent == Item.Ident.Nail).Count();
+            var numNailsInItemHolders = itemHolders.Where(hld => hld.HasItem && hld.CurrentIdent == Item.Ident.Nail).Count();
             var numNailsOnFloor = FindObjectsOfType<PickableItemBase>().Where(pib => pib.ident == Item.Ident.Nail).Count();
-            var numNails = gameStatus.numNailed + numNailsInInventory + numNailsIn + numNailsOnFloor;
+            var numNails = gameStatus.numNailed + numNailsInInventory + numNailsInItemHolders + numNailsOnFloor;
 
-            var num = CalcNumNailRequired() - numNails;
-            if (num > 0)
+            var numMissing = CalcNumNailRequired() - numNails;
+            if (numMissing > 0)
             {
                 // Missing nails are first put into empty item holders. SetupNails then drops any
                 // still short on the floor.
-                foreach (var ih in Belvatia.Random.RandomStreamS.Instance.rs.Sample(num, itemHolders.Where(hld => !hld.HasItem).ToList()))
+                foreach (var ih in Belvatia.Random.RandomStreamS.Instance.rs.Sample(numMissing, itemHolders.Where(hld => !hld.HasItem).ToList()))
                 {
                     ih.SetItem(Item.Ident.Nail);
                 }
