@@ -130,23 +130,23 @@ public class MainGameSystem : MonoBehaviour
     // =============================================================================
     void Awake()
     {
-        foreach (var tmp in dungeonAnchorToPrefabs)
+        foreach (var entry in dungeonAnchorToPrefabs)
         {
             // A later entry with the same anchor type overwrites an earlier one, so only the last
             // prefab listed for a type is used.
-            dictDungeonAnchorPrefab[tmp.anchorType] = tmp.prefab;
+            dictDungeonAnchorPrefab[entry.anchorType] = entry.prefab;
         }
     }
 
     // =============================================================================
     void Start()
     {
-        var b = Initialize();
-        print($"MainGameSystem.Initialize -> {b}");
+        var succeeded = Initialize();
+        print($"MainGameSystem.Initialize -> {succeeded}");
 
         // On failure, enemies already spawned are removed and the failure message leads back to
         // the title scene.
-        if (b == false)
+        if (succeeded == false)
         {
             // failed to generate
             foreach (var enemy in enemies)
@@ -376,8 +376,8 @@ public class MainGameSystem : MonoBehaviour
             GameObject prefab;
             if (dictDungeonAnchorPrefab.TryGetValue(anchor.GetAnchorType(), out prefab) == true)
             {
-                var obj = Instantiate(prefab, anchor.GetPosition(), anchor.transform.rotation);
-                obj.transform.SetParent(anchor.transform);
+                var anchoredObject = Instantiate(prefab, anchor.GetPosition(), anchor.transform.rotation);
+                anchoredObject.transform.SetParent(anchor.transform);
             }
         }
 
@@ -755,13 +755,13 @@ public class MainGameSystem : MonoBehaviour
     /// </summary>
     private void SetColliderEnabledForNavMeshBake(bool aEnabled)
     {
-        foreach (var comp in FindObjectsOfType<DoorOpenable>())
+        foreach (var door in FindObjectsOfType<DoorOpenable>())
         {
-            comp.SetColliderEnabled(aEnabled);
+            door.SetColliderEnabled(aEnabled);
         }
-        foreach (var comp in FindObjectsOfType<DoorSlidable>())
+        foreach (var door in FindObjectsOfType<DoorSlidable>())
         {
-            comp.SetColliderEnabled(aEnabled);
+            door.SetColliderEnabled(aEnabled);
         }
     }
 
@@ -941,14 +941,14 @@ public class MainGameSystem : MonoBehaviour
         // スポーン可能なメインパスの部屋を選択
         // 3部屋差以上離れた部屋にスポーンさせたいからdepthの差を絶対値で2以上
         // ただメインパスが短い場合もあるため、そのような場合は絶対値で1以上というのも許容する
-        var rooms2 = Singleton<DungeonTreeAnalyzer>.Instance.MainPathRooms
+        var spawnRooms = Singleton<DungeonTreeAnalyzer>.Instance.MainPathRooms
             .Where(room => Mathf.Abs(room.roomInfo.mainPathDepth - playerMainDepth) >= 2);
-        if (!rooms2.Any(room => !room.isStartRoom && !room.isGoalRoom))
+        if (!spawnRooms.Any(room => !room.isStartRoom && !room.isGoalRoom))
         {
-            rooms2 = Singleton<DungeonTreeAnalyzer>.Instance.MainPathRooms
+            spawnRooms = Singleton<DungeonTreeAnalyzer>.Instance.MainPathRooms
             .Where(room => Mathf.Abs(room.roomInfo.mainPathDepth - playerMainDepth) >= 1);
         }
-        rooms2 = rooms2.Where(room => !room.isStartRoom && !room.isGoalRoom); // スタート位置とゴールはひとつずつのためこれも除く
+        spawnRooms = spawnRooms.Where(room => !room.isStartRoom && !room.isGoalRoom); // スタート位置とゴールはひとつずつのためこれも除く
 
         // プレイヤーから近いブランチからルームを無作為に選択
         var rs = Belvatia.Random.RandomStreamS.Instance.rs;
@@ -981,7 +981,7 @@ public class MainGameSystem : MonoBehaviour
             }
             else
             {
-                var newRoom = rs.Choice(rooms2);
+                var newRoom = rs.Choice(spawnRooms);
                 enemy.behaviour.Reset(newRoom.GetEnemySpawnPosition());
             }
         }
@@ -1045,7 +1045,7 @@ public class MainGameSystem : MonoBehaviour
         OnGeneralUIShowHide(showHide, allowedActions);
     }
 
-    void OnGeneralUIShowHide(bool isShown, List<InputAction> blockedActions)
+    void OnGeneralUIShowHide(bool isShown, List<InputAction> allowedActions)
     {
         // Nothing changes while a yes/no dialog is open.
         if (SingletonExisting<YesNoUI>.Instance.IsOpen)
@@ -1062,7 +1062,7 @@ public class MainGameSystem : MonoBehaviour
         {
             var virtualGamepad = SingletonExisting<VirtualGamepad>.Instance;
 
-            virtualGamepad.DisableAllActions(blockedActions);
+            virtualGamepad.DisableAllActions(allowedActions);
         }
         else
         {
@@ -1165,9 +1165,9 @@ public class MainGameSystem : MonoBehaviour
         }
         SingletonExisting<MusicManager>.Instance.StopBGM(3.0f);
 
-        var c = FindObjectOfType<CinemachineBrain>();
+        var cinemachineBrain = FindObjectOfType<CinemachineBrain>();
         // Camera blending is set to zero so the cut is immediate.
-        c.m_DefaultBlend.m_Time = 0.0f; // インスペクタで設定できないのでここで指定
+        cinemachineBrain.m_DefaultBlend.m_Time = 0.0f; // インスペクタで設定できないのでここで指定
 
         giveUpScript.Play();
     }
