@@ -1024,25 +1024,23 @@ public class MainGameSystem : MonoBehaviour
     private void OnPauseUIOpenClose(bool isOpen)
     {
         Singleton<UISoundManager>.Instance.enabled = isOpen;
-        var showHide = isOpen;
         // Pause and breath hold are passed on, so they stay usable while paused.
         var allowedActions = new List<InputAction>()
         {
             SingletonExisting<VirtualGamepad>.Instance.gameActions.Pause,
             SingletonExisting<VirtualGamepad>.Instance.gameActions.HoldBreath,
         };
-        OnGeneralUIShowHide(showHide, allowedActions);
+        OnGeneralUIShowHide(isOpen, allowedActions);
     }
 
     // =============================================================================
     void OnDocumentUIShowHide(bool isDocShown)
     {
-        var showHide = isDocShown;
         var allowedActions = new List<InputAction>()
         {
             SingletonExisting<VirtualGamepad>.Instance.gameActions.Interact,
         };
-        OnGeneralUIShowHide(showHide, allowedActions);
+        OnGeneralUIShowHide(isDocShown, allowedActions);
     }
 
     void OnGeneralUIShowHide(bool isShown, List<InputAction> allowedActions)
