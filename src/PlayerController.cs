@@ -121,10 +121,10 @@ public class PlayerController : MonoBehaviour
     [SerializeField]
     private float heightCrouching = 0.5f;
     /// <summary>
-    /// Despite the name these bounds are degrees, since they clamp a value fed to Quaternion.Euler.
+    /// These bounds are degrees, since they clamp a value fed to Quaternion.Euler.
     /// </summary>
-    private float minLookVertRadian = -85;
-    private float maxLookVertRadian = 85;
+    private float minLookVertAngle = -85;
+    private float maxLookVertAngle = 85;
     [SerializeField]
     private float maxCrouchingFowardVelocity = 0.8f;
     [SerializeField]
@@ -599,7 +599,7 @@ public class PlayerController : MonoBehaviour
         float inputY = (reverseLookY ? -1f : 1f) * value.y * lookSensitivityV; // 垂直（上下）入力
         // Subtracted because positive pitch in Euler angles looks down while positive input means
         // up.
-        targetCamRot.y = Mathf.Clamp(targetCamRot.y - inputY, minLookVertRadian, maxLookVertRadian); // 垂直の回転は制限
+        targetCamRot.y = Mathf.Clamp(targetCamRot.y - inputY, minLookVertAngle, maxLookVertAngle); // 垂直の回転は制限
 
         float xRotate = 0f;
         float yRotate = 0;
