@@ -622,8 +622,8 @@ public class PlayerController : MonoBehaviour
             Vector2 input = pad.gameActions.Move.ReadValue<Vector2>();
 
             // 前後左右の成分抽出（入力の大きさで加速）
-            float absX = Mathf.Clamp01(Mathf.Abs(input.y));
-            float absY = Mathf.Clamp01(Mathf.Abs(input.x));
+            float absForward = Mathf.Clamp01(Mathf.Abs(input.y));
+            float absSide = Mathf.Clamp01(Mathf.Abs(input.x));
 
             float fowardVelocity = 1f;
             float backVelocity = -1f;
@@ -632,26 +632,26 @@ public class PlayerController : MonoBehaviour
             // 移動モードに応じた速度と方向への最大速度値
             if (_moveMode == MoveMode.Crouching)
             {
-                fowardVelocity = maxCrouchingFowardVelocity * absX;
-                backVelocity = minCrouchingBackVelocity * absX;
-                sideVelocity = maxCrouchingSideVelocity * absY;
+                fowardVelocity = maxCrouchingFowardVelocity * absForward;
+                backVelocity = minCrouchingBackVelocity * absForward;
+                sideVelocity = maxCrouchingSideVelocity * absSide;
             }
             else if (_moveMode == MoveMode.Walking)
             {
-                fowardVelocity = maxWalkingFowardVelocity * absX;
-                backVelocity = minWalkingBackVelocity * absX;
-                sideVelocity = maxWalkingSideVelocity * absY;
+                fowardVelocity = maxWalkingFowardVelocity * absForward;
+                backVelocity = minWalkingBackVelocity * absForward;
+                sideVelocity = maxWalkingSideVelocity * absSide;
             }
             else
             {
-                fowardVelocity = maxRunningForwardVelocity * absX;
-                backVelocity = minRunningBackVelocity * absX;
-                sideVelocity = maxRunningSideVelocity * absY;
+                fowardVelocity = maxRunningForwardVelocity * absForward;
+                backVelocity = minRunningBackVelocity * absForward;
+                sideVelocity = maxRunningSideVelocity * absSide;
             }
 
             // 前後入力に応じた向き
             float forwardMove;
-            // Direction comes from the sign only; magnitude already came from absX/absY, so
+            // Direction comes from the sign only; magnitude already came from absForward/absSide, so
             // diagonal input moves faster than a single axis.
             if (input.y > 0f)
             {
