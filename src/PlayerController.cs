@@ -370,9 +370,9 @@ public class PlayerController : MonoBehaviour
     /// <param name="angle"></param>
     public void SetInitialHeadAngle(float angle)
     {
-        var angle2 = new Vector2(angle, 0f);
-        currentCamRot = angle2;
-        targetCamRot = angle2;
+        var initialCamRot = new Vector2(angle, 0f);
+        currentCamRot = initialCamRot;
+        targetCamRot = initialCamRot;
     }
 
     /// <summary>
@@ -562,7 +562,7 @@ public class PlayerController : MonoBehaviour
 
         float deltaTime = Time.deltaTime;
 
-        Vector2 value = pad.gameActions.Look.ReadValue<Vector2>(); 
+        Vector2 lookInput = pad.gameActions.Look.ReadValue<Vector2>(); 
 
         // マウス操作かどうかを調整して感度を調整する
         bool isHolding = playerHand.IsHoldingInteractable;
@@ -580,23 +580,23 @@ public class PlayerController : MonoBehaviour
                 // GamePad操作特有の感度調整（加速度的な増減）
                 if (isHolding)
                 {
-                    lookSensitivityH = lookSensitivityHForPadWhenHolding * (1 + value.x * value.x * lookSensitivityAccelerationForPad);
-                    lookSensitivityV = lookSensitivityVForPadWhenHolding * (1 + value.y * value.y * lookSensitivityAccelerationForPad);
+                    lookSensitivityH = lookSensitivityHForPadWhenHolding * (1 + lookInput.x * lookInput.x * lookSensitivityAccelerationForPad);
+                    lookSensitivityV = lookSensitivityVForPadWhenHolding * (1 + lookInput.y * lookInput.y * lookSensitivityAccelerationForPad);
                 }
                 else
                 {
                     // Pad sensitivity grows with the square of stick deflection: with acceleration
                     // 1, full tilt doubles it (5 → 10), half tilt gives 6.25.
-                    lookSensitivityH = lookSensitivityHForPad * (1 + value.x * value.x * lookSensitivityAccelerationForPad);
-                    lookSensitivityV = lookSensitivityVForPad * (1 + value.y * value.y * lookSensitivityAccelerationForPad);
+                    lookSensitivityH = lookSensitivityHForPad * (1 + lookInput.x * lookInput.x * lookSensitivityAccelerationForPad);
+                    lookSensitivityV = lookSensitivityVForPad * (1 + lookInput.y * lookInput.y * lookSensitivityAccelerationForPad);
                 }
             }
         }
 
-        float inputX = (reverseLookX ? -1f : 1f) * value.x * lookSensitivityH; // 水平（左右）入力
+        float inputX = (reverseLookX ? -1f : 1f) * lookInput.x * lookSensitivityH; // 水平（左右）入力
         targetCamRot.x += inputX; // 水平の回転角度を更新
 
-        float inputY = (reverseLookY ? -1f : 1f) * value.y * lookSensitivityV; // 垂直（上下）入力
+        float inputY = (reverseLookY ? -1f : 1f) * lookInput.y * lookSensitivityV; // 垂直（上下）入力
         // Subtracted because positive pitch in Euler angles looks down while positive input means
         // up.
         targetCamRot.y = Mathf.Clamp(targetCamRot.y - inputY, minLookVertAngle, maxLookVertAngle); // 垂直の回転は制限
