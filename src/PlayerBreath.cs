@@ -49,7 +49,7 @@ public class PlayerBreath : MonoBehaviour
 
   void Update()
   {
-    var prewsHolding = isHolding;
+    var wasHolding = isHolding;
 
     isHolding = VirtualGamepad.Instance.gameActions.HoldBreath.ReadValue<float>() > 0.5f;
     // Blocks holding again for half a second after release, so the start and end sounds do not
@@ -91,7 +91,7 @@ public class PlayerBreath : MonoBehaviour
       DetectableSound.Generate(transform.position, detSoundRadius, detSoundDuration, DetectableSound.SoundType.PlayerBreath);
     }
 
-    if (prewsHolding != isHolding)
+    if (wasHolding != isHolding)
     {
       if (isHolding)
       {
