@@ -59,7 +59,7 @@ public class PlayerHand : MonoBehaviour
         }
     }
 
-    void UpdateSpriteTags(bool a = true)
+    void UpdateSpriteTags(bool isKeyboardMouseActive = true)
     {
         VirtualGamepad.Instance.helper.GetBindingDisplayNameOfAction(VirtualGamepad.Instance.gameActions.Interact.name)
         .MatchSome(tag => spriteTagInteract = tag);
