@@ -165,14 +165,14 @@ public class KeyConfigUI : MonoBehaviour
 
     private TextMeshProUGUI AddGroupsHeader()
     {
-        GameObject obj = Instantiate(templateUIGroupsHeader, Vector3.zero, Quaternion.identity, root);
+        GameObject header = Instantiate(templateUIGroupsHeader, Vector3.zero, Quaternion.identity, root);
         // Instantiating under a layout parent can leave a non-unit scale, so scale is forced back
         // to one.
-        obj.transform.localScale = Vector3.one;
+        header.transform.localScale = Vector3.one;
 
-        obj.SetActive(true);
+        header.SetActive(true);
 
-        return obj.GetComponentInChildren<TextMeshProUGUI>();
+        return header.GetComponentInChildren<TextMeshProUGUI>();
     }
 
     private void MakeUIActionBindingForAction(InputAction action, string groupName)
