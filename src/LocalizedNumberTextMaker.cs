@@ -92,14 +92,14 @@ public class LocalizedNumberTextMaker
         else if(num < 1000)
         {
             var sb = new System.Text.StringBuilder();
-            var n = (num / 100) % 10;
+            var hundredsDigit = (num / 100) % 10;
 
-            sb.Append(HundredDigit[n]);
-            sb.Append(GetHyaku(n));
-            var t = (num / 10) % 10;
-            if(t != 0)
+            sb.Append(HundredDigit[hundredsDigit]);
+            sb.Append(GetHyaku(hundredsDigit));
+            var tensDigit = (num / 10) % 10;
+            if(tensDigit != 0)
             {
-                sb.Append(TenDigit[t]);
+                sb.Append(TenDigit[tensDigit]);
                 sb.Append("じゅう");
             }
             sb.Append(OneDigit[num % 10]);
