@@ -79,10 +79,10 @@ public class KillUI : MonoBehaviour
         {
             for (int i = 0; i < numStamp; i++)
             {
-                Image generated = Instantiate(handPrintTemplate);
-                generated.enabled = true;
+                Image handPrint = Instantiate(handPrintTemplate);
+                handPrint.enabled = true;
 
-                RectTransform rect = generated.GetComponent<RectTransform>();
+                RectTransform rect = handPrint.GetComponent<RectTransform>();
                 rect.SetParent(root);
 
                 // Positions are random over a 1920x1080 area in anchored coordinates, which relies
@@ -92,7 +92,7 @@ public class KillUI : MonoBehaviour
 
                 rect.anchoredPosition = new Vector2(x, y);
                 rect.localRotation = Quaternion.Euler(0, 0, UnityEngine.Random.value * 360.0f);
-                this.generated.Add(generated);
+                this.generated.Add(handPrint);
             }
 
             yield return new WaitForSeconds(timePerPrint);
