@@ -130,23 +130,23 @@ public class MainGameSystem : MonoBehaviour
     // =============================================================================
     void Awake()
     {
-        foreach (var tmp in dungeonAnchorToPrefabs)
+        foreach (var entry in dungeonAnchorToPrefabs)
         {
             // A later entry with the same anchor type overwrites an earlier one, so only the last
             // prefab listed for a type is used.
-            dictDungeonAnchorPrefab[tmp.anchorType] = tmp.prefab;
+            dictDungeonAnchorPrefab[entry.anchorType] = entry.prefab;
         }
     }
 
     // =============================================================================
     void Start()
     {
-        var b = Initialize();
-        print($"MainGameSystem.Initialize -> {b}");
+        var succeeded = Initialize();
+        print($"MainGameSystem.Initialize -> {succeeded}");
 
         // On failure, enemies already spawned are removed and the failure message leads back to
         // the title scene.
-        if (b == false)
+        if (succeeded == false)
         {
             // failed to generate
             foreach (var enemy in enemies)
@@ -376,8 +376,8 @@ public class MainGameSystem : MonoBehaviour
             GameObject prefab;
             if (dictDungeonAnchorPrefab.TryGetValue(anchor.GetAnchorType(), out prefab) == true)
             {
-                var obj = Instantiate(prefab, anchor.GetPosition(), anchor.transform.rotation);
-                obj.transform.SetParent(anchor.transform);
+                var anchoredObject = Instantiate(prefab, anchor.GetPosition(), anchor.transform.rotation);
+                anchoredObject.transform.SetParent(anchor.transform);
             }
         }
 
@@ -514,7 +514,7 @@ public class MainGameSystem : MonoBehaviour
     // =============================================================================
     int PlaceEnemies(int number)
     {
-        int num = 0;
+        int numPlaced = 0;
 
         // Enemies are placed first in main path rooms at depth 2 or more, one per room, away from
         // the start. When those run out, branch rooms are used.
@@ -527,7 +527,7 @@ public class MainGameSystem : MonoBehaviour
                 rooms = Singleton<DungeonTreeAnalyzer>.Instance.BranchPathRooms.ToList();
                 if (rooms.Count == 0)
                 {
-                    return num;
+                    return numPlaced;
                 }
             }
 
@@ -540,26 +540,26 @@ public class MainGameSystem : MonoBehaviour
             // The enemy index is passed to its form setup.
             enemy.enemyFormManager.Setup(i);
 
-            ++num;
+            ++numPlaced;
         }
 
-        return num;
+        return numPlaced;
     }
 
     // =============================================================================
     int PlaceEscapees(int number)
     {
         // Figures go into branches first, and only the rest go onto the main path.
-        int num = PlaceEscapeeInBranches(number);
+        int numInBranches = PlaceEscapeeInBranches(number);
 
-        int residue = number - num;
+        int residue = number - numInBranches;
         int placedOnMainPath = 0;
         if (residue > 0)
         {
             placedOnMainPath = PlaceEscapeeOnMainPath(residue);
         }
 
-        return num + placedOnMainPath;
+        return numInBranches + placedOnMainPath;
     }
 
     // =============================================================================
@@ -568,7 +568,7 @@ public class MainGameSystem : MonoBehaviour
         var rs = Belvatia.Random.RandomStreamS.Instance.rs;
 
         var branches = rs.Shuffle(Singleton<DungeonTreeAnalyzer>.Instance.Branches).ToList();
-        int n = 0;
+        int numPlaced = 0;
 
         var assignedBranchPath = new HashSet<DungeonTreeAnalyzer.Branch>();
 
@@ -610,12 +610,12 @@ public class MainGameSystem : MonoBehaviour
                 // A branch counts as used only after a figure is really placed there.
                 assignedBranchPath.Add(branch);
 
-                ++n;
+                ++numPlaced;
                 break;
             }
         }
 
-        return n;
+        return numPlaced;
     }
 
     // =============================================================================
@@ -627,7 +627,7 @@ public class MainGameSystem : MonoBehaviour
         // can rooms with a figure get a second one.
         var rooms = rs.Shuffle(Singleton<DungeonTreeAnalyzer>.Instance.MainPathRooms
             .Where(room => room.HasAnyEmptyHidableEscapeeHolder() && room.HasAnyFilledHidableEscapeeHolder() == false)).ToList();
-        int num = 0;
+        int numPlaced = 0;
         for (int i = 0; i < number; ++i)
         {
             if (rooms.Count() == 0)
@@ -650,10 +650,10 @@ public class MainGameSystem : MonoBehaviour
             // rebuilt.
             rooms.Remove(room);
 
-            ++num;
+            ++numPlaced;
         }
 
-        return num;
+        return numPlaced;
     }
 
     int CalcNumNailRequired()
@@ -755,13 +755,13 @@ public class MainGameSystem : MonoBehaviour
     /// </summary>
     private void SetColliderEnabledForNavMeshBake(bool aEnabled)
     {
-        foreach (var comp in FindObjectsOfType<DoorOpenable>())
+        foreach (var door in FindObjectsOfType<DoorOpenable>())
         {
-            comp.SetColliderEnabled(aEnabled);
+            door.SetColliderEnabled(aEnabled);
         }
-        foreach (var comp in FindObjectsOfType<DoorSlidable>())
+        foreach (var door in FindObjectsOfType<DoorSlidable>())
         {
-            comp.SetColliderEnabled(aEnabled);
+            door.SetColliderEnabled(aEnabled);
         }
     }
 
@@ -884,29 +884,29 @@ public class MainGameSystem : MonoBehaviour
         {
             // Figures in holders, figures out in the world and nailed ones all count. Only the
             // missing number is placed again.
-            var escapee1 = hidableEscapeeHolders.Where(hld => hld.HasEscapee).Count();
-            var escapee2 = FindObjectsOfType<Escapee>().Length;
-            var escapee = gameStatus.numNailed + escapee2 + escapee1;
-            var num = gameSettings.numEscapee - escapee;
-            if (num > 0)
+            var numInHolders = hidableEscapeeHolders.Where(hld => hld.HasEscapee).Count();
+            var numInWorld = FindObjectsOfType<Escapee>().Length;
+            var numEscapees = gameStatus.numNailed + numInWorld + numInHolders;
+            var numMissing = gameSettings.numEscapee - numEscapees;
+            if (numMissing > 0)
             {
-                PlaceEscapees(num);
+                PlaceEscapees(numMissing);
             }
         }
 
         // 足りない数だけ、アイテムを生成・再配置
         {
             var numNailsInInventory = player.inventory.NumNail;
-            var numNailsIn = itemHolders.Where(hld => hld.HasItem && hld.CurrentIdent == Item.Ident.Nail).Count();
+            var numNailsInItemHolders = itemHolders.Where(hld => hld.HasItem && hld.CurrentIdent == Item.Ident.Nail).Count();
             var numNailsOnFloor = FindObjectsOfType<PickableItemBase>().Where(pib => pib.ident == Item.Ident.Nail).Count();
-            var numNails = gameStatus.numNailed + numNailsInInventory + numNailsIn + numNailsOnFloor;
+            var numNails = gameStatus.numNailed + numNailsInInventory + numNailsInItemHolders + numNailsOnFloor;
 
-            var num = CalcNumNailRequired() - numNails;
-            if (num > 0)
+            var numMissing = CalcNumNailRequired() - numNails;
+            if (numMissing > 0)
             {
                 // Missing nails are first put into empty item holders. SetupNails then drops any
                 // still short on the floor.
-                foreach (var ih in Belvatia.Random.RandomStreamS.Instance.rs.Sample(num, itemHolders.Where(hld => !hld.HasItem).ToList()))
+                foreach (var ih in Belvatia.Random.RandomStreamS.Instance.rs.Sample(numMissing, itemHolders.Where(hld => !hld.HasItem).ToList()))
                 {
                     ih.SetItem(Item.Ident.Nail);
                 }
@@ -941,14 +941,14 @@ public class MainGameSystem : MonoBehaviour
         // スポーン可能なメインパスの部屋を選択
         // 3部屋差以上離れた部屋にスポーンさせたいからdepthの差を絶対値で2以上
         // ただメインパスが短い場合もあるため、そのような場合は絶対値で1以上というのも許容する
-        var rooms2 = Singleton<DungeonTreeAnalyzer>.Instance.MainPathRooms
+        var spawnRooms = Singleton<DungeonTreeAnalyzer>.Instance.MainPathRooms
             .Where(room => Mathf.Abs(room.roomInfo.mainPathDepth - playerMainDepth) >= 2);
-        if (!rooms2.Any(room => !room.isStartRoom && !room.isGoalRoom))
+        if (!spawnRooms.Any(room => !room.isStartRoom && !room.isGoalRoom))
         {
-            rooms2 = Singleton<DungeonTreeAnalyzer>.Instance.MainPathRooms
+            spawnRooms = Singleton<DungeonTreeAnalyzer>.Instance.MainPathRooms
             .Where(room => Mathf.Abs(room.roomInfo.mainPathDepth - playerMainDepth) >= 1);
         }
-        rooms2 = rooms2.Where(room => !room.isStartRoom && !room.isGoalRoom); // スタート位置とゴールはひとつずつのためこれも除く
+        spawnRooms = spawnRooms.Where(room => !room.isStartRoom && !room.isGoalRoom); // スタート位置とゴールはひとつずつのためこれも除く
 
         // プレイヤーから近いブランチからルームを無作為に選択
         var rs = Belvatia.Random.RandomStreamS.Instance.rs;
@@ -981,7 +981,7 @@ public class MainGameSystem : MonoBehaviour
             }
             else
             {
-                var newRoom = rs.Choice(rooms2);
+                var newRoom = rs.Choice(spawnRooms);
                 enemy.behaviour.Reset(newRoom.GetEnemySpawnPosition());
             }
         }
@@ -1024,28 +1024,26 @@ public class MainGameSystem : MonoBehaviour
     private void OnPauseUIOpenClose(bool isOpen)
     {
         Singleton<UISoundManager>.Instance.enabled = isOpen;
-        var showHide = isOpen;
         // Pause and breath hold are passed on, so they stay usable while paused.
         var allowedActions = new List<InputAction>()
         {
             SingletonExisting<VirtualGamepad>.Instance.gameActions.Pause,
             SingletonExisting<VirtualGamepad>.Instance.gameActions.HoldBreath,
         };
-        OnGeneralUIShowHide(showHide, allowedActions);
+        OnGeneralUIShowHide(isOpen, allowedActions);
     }
 
     // =============================================================================
     void OnDocumentUIShowHide(bool isDocShown)
     {
-        var showHide = isDocShown;
         var allowedActions = new List<InputAction>()
         {
             SingletonExisting<VirtualGamepad>.Instance.gameActions.Interact,
         };
-        OnGeneralUIShowHide(showHide, allowedActions);
+        OnGeneralUIShowHide(isDocShown, allowedActions);
     }
 
-    void OnGeneralUIShowHide(bool isShown, List<InputAction> blockedActions)
+    void OnGeneralUIShowHide(bool isShown, List<InputAction> allowedActions)
     {
         // Nothing changes while a yes/no dialog is open.
         if (SingletonExisting<YesNoUI>.Instance.IsOpen)
@@ -1062,7 +1060,7 @@ public class MainGameSystem : MonoBehaviour
         {
             var virtualGamepad = SingletonExisting<VirtualGamepad>.Instance;
 
-            virtualGamepad.DisableAllActions(blockedActions);
+            virtualGamepad.DisableAllActions(allowedActions);
         }
         else
         {
@@ -1165,9 +1163,9 @@ public class MainGameSystem : MonoBehaviour
         }
         SingletonExisting<MusicManager>.Instance.StopBGM(3.0f);
 
-        var c = FindObjectOfType<CinemachineBrain>();
+        var cinemachineBrain = FindObjectOfType<CinemachineBrain>();
         // Camera blending is set to zero so the cut is immediate.
-        c.m_DefaultBlend.m_Time = 0.0f; // インスペクタで設定できないのでここで指定
+        cinemachineBrain.m_DefaultBlend.m_Time = 0.0f; // インスペクタで設定できないのでここで指定
 
         giveUpScript.Play();
     }

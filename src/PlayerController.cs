@@ -121,10 +121,10 @@ public class PlayerController : MonoBehaviour
     [SerializeField]
     private float heightCrouching = 0.5f;
     /// <summary>
-    /// Despite the name these bounds are degrees, since they clamp a value fed to Quaternion.Euler.
+    /// These bounds are degrees, since they clamp a value fed to Quaternion.Euler.
     /// </summary>
-    private float minLookVertRadian = -85;
-    private float maxLookVertRadian = 85;
+    private float minLookVertAngle = -85;
+    private float maxLookVertAngle = 85;
     [SerializeField]
     private float maxCrouchingFowardVelocity = 0.8f;
     [SerializeField]
@@ -370,9 +370,9 @@ public class PlayerController : MonoBehaviour
     /// <param name="angle"></param>
     public void SetInitialHeadAngle(float angle)
     {
-        var angle2 = new Vector2(angle, 0f);
-        currentCamRot = angle2;
-        targetCamRot = angle2;
+        var initialCamRot = new Vector2(angle, 0f);
+        currentCamRot = initialCamRot;
+        targetCamRot = initialCamRot;
     }
 
     /// <summary>
@@ -562,7 +562,7 @@ public class PlayerController : MonoBehaviour
 
         float deltaTime = Time.deltaTime;
 
-        Vector2 value = pad.gameActions.Look.ReadValue<Vector2>(); 
+        Vector2 lookInput = pad.gameActions.Look.ReadValue<Vector2>(); 
 
         // マウス操作かどうかを調整して感度を調整する
         bool isHolding = playerHand.IsHoldingInteractable;
@@ -580,26 +580,26 @@ public class PlayerController : MonoBehaviour
                 // GamePad操作特有の感度調整（加速度的な増減）
                 if (isHolding)
                 {
-                    lookSensitivityH = lookSensitivityHForPadWhenHolding * (1 + value.x * value.x * lookSensitivityAccelerationForPad);
-                    lookSensitivityV = lookSensitivityVForPadWhenHolding * (1 + value.y * value.y * lookSensitivityAccelerationForPad);
+                    lookSensitivityH = lookSensitivityHForPadWhenHolding * (1 + lookInput.x * lookInput.x * lookSensitivityAccelerationForPad);
+                    lookSensitivityV = lookSensitivityVForPadWhenHolding * (1 + lookInput.y * lookInput.y * lookSensitivityAccelerationForPad);
                 }
                 else
                 {
                     // Pad sensitivity grows with the square of stick deflection: with acceleration
                     // 1, full tilt doubles it (5 → 10), half tilt gives 6.25.
-                    lookSensitivityH = lookSensitivityHForPad * (1 + value.x * value.x * lookSensitivityAccelerationForPad);
-                    lookSensitivityV = lookSensitivityVForPad * (1 + value.y * value.y * lookSensitivityAccelerationForPad);
+                    lookSensitivityH = lookSensitivityHForPad * (1 + lookInput.x * lookInput.x * lookSensitivityAccelerationForPad);
+                    lookSensitivityV = lookSensitivityVForPad * (1 + lookInput.y * lookInput.y * lookSensitivityAccelerationForPad);
                 }
             }
         }
 
-        float inputX = (reverseLookX ? -1f : 1f) * value.x * lookSensitivityH; // 水平（左右）入力
+        float inputX = (reverseLookX ? -1f : 1f) * lookInput.x * lookSensitivityH; // 水平（左右）入力
         targetCamRot.x += inputX; // 水平の回転角度を更新
 
-        float inputY = (reverseLookY ? -1f : 1f) * value.y * lookSensitivityV; // 垂直（上下）入力
+        float inputY = (reverseLookY ? -1f : 1f) * lookInput.y * lookSensitivityV; // 垂直（上下）入力
         // Subtracted because positive pitch in Euler angles looks down while positive input means
         // up.
-        targetCamRot.y = Mathf.Clamp(targetCamRot.y - inputY, minLookVertRadian, maxLookVertRadian); // 垂直の回転は制限
+        targetCamRot.y = Mathf.Clamp(targetCamRot.y - inputY, minLookVertAngle, maxLookVertAngle); // 垂直の回転は制限
 
         float xRotate = 0f;
         float yRotate = 0;
@@ -622,8 +622,8 @@ public class PlayerController : MonoBehaviour
             Vector2 input = pad.gameActions.Move.ReadValue<Vector2>();
 
             // 前後左右の成分抽出（入力の大きさで加速）
-            float absX = Mathf.Clamp01(Mathf.Abs(input.y));
-            float absY = Mathf.Clamp01(Mathf.Abs(input.x));
+            float absForward = Mathf.Clamp01(Mathf.Abs(input.y));
+            float absSide = Mathf.Clamp01(Mathf.Abs(input.x));
 
             float fowardVelocity = 1f;
             float backVelocity = -1f;
@@ -632,26 +632,26 @@ public class PlayerController : MonoBehaviour
             // 移動モードに応じた速度と方向への最大速度値
             if (_moveMode == MoveMode.Crouching)
             {
-                fowardVelocity = maxCrouchingFowardVelocity * absX;
-                backVelocity = minCrouchingBackVelocity * absX;
-                sideVelocity = maxCrouchingSideVelocity * absY;
+                fowardVelocity = maxCrouchingFowardVelocity * absForward;
+                backVelocity = minCrouchingBackVelocity * absForward;
+                sideVelocity = maxCrouchingSideVelocity * absSide;
             }
             else if (_moveMode == MoveMode.Walking)
             {
-                fowardVelocity = maxWalkingFowardVelocity * absX;
-                backVelocity = minWalkingBackVelocity * absX;
-                sideVelocity = maxWalkingSideVelocity * absY;
+                fowardVelocity = maxWalkingFowardVelocity * absForward;
+                backVelocity = minWalkingBackVelocity * absForward;
+                sideVelocity = maxWalkingSideVelocity * absSide;
             }
             else
             {
-                fowardVelocity = maxRunningForwardVelocity * absX;
-                backVelocity = minRunningBackVelocity * absX;
-                sideVelocity = maxRunningSideVelocity * absY;
+                fowardVelocity = maxRunningForwardVelocity * absForward;
+                backVelocity = minRunningBackVelocity * absForward;
+                sideVelocity = maxRunningSideVelocity * absSide;
             }
 
             // 前後入力に応じた向き
             float forwardMove;
-            // Direction comes from the sign only; magnitude already came from absX/absY, so
+            // Direction comes from the sign only; magnitude already came from absForward/absSide, so
             // diagonal input moves faster than a single axis.
             if (input.y > 0f)
             {
