@@ -262,12 +262,12 @@ public class Radio : MonoBehaviour
             // 方向と距離を求める
             var directionToEnemy = enemy.headTransform.position - transform.position;
             var directionToEnemyNormalized = directionToEnemy.normalized;
-            // Plain distance despite the name, so noise falls linearly: at 3.6 m with 7.2 m range,
+            // Plain distance, so noise falls linearly: at 3.6 m with 7.2 m range,
             // volume is 0.5.
-            var distanceSqr = directionToEnemy.magnitude;
+            var distance = directionToEnemy.magnitude;
 
             // 距離離れていると0
-            var volumeNoise = 1 - Mathf.Min(1, distanceSqr / detectingDistanceForNoise);
+            var volumeNoise = 1 - Mathf.Min(1, distance / detectingDistanceForNoise);
 
             // 調査
             var normal = Vector3.Dot(myForward, directionToEnemyNormalized);
@@ -280,7 +280,7 @@ public class Radio : MonoBehaviour
                 volumeNoiseOfMax = volumeNoise;
             }
 
-            var volumeVoice = (normal * normal) * (1 - Mathf.Min(1, distanceSqr / detectingDistanceForVoice));
+            var volumeVoice = (normal * normal) * (1 - Mathf.Min(1, distance / detectingDistanceForVoice));
 
             // 向きとプレイヤーからの距離
             if (volumeVoice > volumeVoiceOfMax)
