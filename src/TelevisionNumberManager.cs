@@ -9,8 +9,6 @@ public class TelevisionNumberManager : Singleton<TelevisionNumberManager>
     protected override void Awake()
     {
         base.Awake();//Singleton
-        
-        var b = IsDestoyed;
     }
 
     System.Collections.Generic.List<TelevisionVisual> televisions = new();
