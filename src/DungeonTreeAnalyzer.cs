@@ -36,8 +36,6 @@ public class DungeonTreeAnalyzer : Singleton<DungeonTreeAnalyzer>
 	protected override void Awake()
 	{
 		base.Awake();
-
-		var x = IsDestoyed;
 	}
 
 	public void AnalyzeDungeon(Dungeon aDungeon)

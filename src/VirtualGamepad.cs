@@ -96,13 +96,13 @@ public class VirtualGamepad : SingletonExisting<VirtualGamepad>
     }
 
     /// <summary>
-    /// Actions in blockedList stay enabled; a null list disables everything.
+    /// Actions in allowedActions stay enabled; a null list disables everything.
     /// </summary>
-    public void DisableAllActions(List<InputAction> blockedList)
+    public void DisableAllActions(List<InputAction> allowedActions)
     {
         foreach (var action in actions)
         {
-            if (!(blockedList?.Contains(action) ?? false))
+            if (!(allowedActions?.Contains(action) ?? false))
             {
                 action.Disable();
             }

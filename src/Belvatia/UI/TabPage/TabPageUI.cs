@@ -57,7 +57,7 @@ namespace Belvatia.UI.TabPage
                 if (canvasGroup == null)
                     canvasGroup = GetComponent<CanvasGroup>();
                 
-                // Hides the page and blocks its input without deactivating it, so child objects
+                // Shows the page and lets it take input without activating it, so child objects
                 // keep their state.
                 canvasGroup.alpha = 1;
                 canvasGroup.blocksRaycasts = true;
